@@ -1,0 +1,2472 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Threading;
+using Autodesk.Revit.DB;
+using autodesk.cloudplatform.package;
+using autodesk.platform.assets;
+using autodesk.platform.assets.json;
+using e;
+using pdb;
+using sdb;
+using std;
+using core = autodesk.platform.core;
+using designdescription = autodesk.cloudplatform.designdescription;
+using math = autodesk.cloudplatform.core.math;
+using UTF8String = autodesk.cloudplatform.core.@string.UTF8String;
+
+internal partial class Module1
+{
+	[FixedAddressValueType]
+	internal static int ExitGuard;
+
+	[FixedAddressValueType]
+	internal static Progress UnloadProgress;
+
+	[FixedAddressValueType]
+	internal static Progress ShutdownProgress;
+
+	[FixedAddressValueType]
+	internal static int ExitHandlerCount;
+
+	[FixedAddressValueType]
+	internal static bool StartupComplete;
+
+	[FixedAddressValueType]
+	internal static Progress InitProgress;
+
+	[FixedAddressValueType]
+	internal static Progress CleanupProgress;
+
+	[FixedAddressValueType]
+	internal unsafe static delegate*<void>* __onexitend_app_domain;
+
+	[FixedAddressValueType]
+	internal unsafe static void* ManagedHandle;
+
+	[FixedAddressValueType]
+	internal static int ReferenceCount;
+
+	[FixedAddressValueType]
+	internal static ulong __exit_list_size_app_domain;
+
+	[FixedAddressValueType]
+	internal unsafe static delegate*<void>* __onexitbegin_app_domain;
+
+	[DllImport("KERNEL32.dll")]
+	[SecurityCritical]
+	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern void* DecodePointer(void* _Ptr);
+
+	[DllImport("KERNEL32.dll")]
+	[SecurityCritical]
+	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern void* EncodePointer(void* _Ptr);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern sbyte* FindChar(sbyte* p0, int p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern int CompareChars(sbyte* p0, sbyte* p1, ulong p2);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal static extern void _invalid_parameter_noinfo_noreturn();
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern void ReleaseValue(Value* p0);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern void ResetValue(Value* p0);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern void SetValueString
+		(Value* p0, sbyte* p1, [MarshalAs(UnmanagedType.U1)] bool p2);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern void SetValueBuffer
+		(Value* p0, void* p1, int p2, [MarshalAs(UnmanagedType.U1)] bool p3);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal static extern int __CxxQueryExceptionSize();
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern int __CxxDetectRethrow(void* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void __CxxUnregisterExceptionObject(void* p0, int p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void ReleaseUtf8String(UTF8String* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern UTF8String* AssignUtf8FromChars(UTF8String* p0, sbyte* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern sbyte* GetUtf8Chars(UTF8String* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern UTF8String* GetPackageName(Package* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool TryAddAsset
+		(Package* p0, AssetEntry* p1, [MarshalAs(UnmanagedType.U1)] bool p2);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern AssetEntry* InitAssetEntry
+		(
+			AssetEntry* p0,
+			UTF8String* p1,
+			UTF8String* p2,
+			UTF8String* p3,
+			UTF8String* p4,
+			ulong p5,
+			ulong p6,
+			UTF8String* p7
+		);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void ReleaseAssetEntry(AssetEntry* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void ReleaseStringHandle(core.@string.UTF8String* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern core.@string.UTF8String* AppendString
+		(core.@string.UTF8String* p0, core.@string.UTF8String* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern core.@string.UTF8String* AppendChars
+		(core.@string.UTF8String* p0, sbyte* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern core.@string.UTF8String* ClearString
+		(core.@string.UTF8String* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern sbyte* GetStringBuffer(core.@string.UTF8String* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool StringsEqual(core.@string.UTF8String* p0, core.@string.UTF8String* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern sbyte* GetStringLength(core.@string.UTF8String* p0);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern PropertyDatabase* CreatePropertyDatabase(PropertyDatabase* p0);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern void DestroyPropertyDatabase(PropertyDatabase* p0);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool SetFlagByName(sbyte* p0, [MarshalAs(UnmanagedType.U1)] bool p1);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool SetDatabaseFlag
+		(
+			PropertyDatabase* p0,
+			sbyte* p1,
+			[MarshalAs(UnmanagedType.U1)] bool p2,
+			[MarshalAs(UnmanagedType.U1)] bool p3
+		);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool HasDatabaseProperty(PropertyDatabase* p0, sbyte* p1);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool IsDatabaseOpen(PropertyDatabase* p0);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool IsDatabaseDirty(PropertyDatabase* p0);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern ExternalReferenceMap* AddExternalReference
+		(ExternalReferenceMap* p0, sbyte* p1, sbyte* p2);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern void DestroyReferenceMap(ExternalReferenceMap* p0);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern PropertyTable* CreatePropertyTable(PropertyTable* p0);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern void DestroyPropertyTable(PropertyTable* p0);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool AddTableProperty
+		(
+			PropertyTable* p0,
+			PropertyDatabase* p1,
+			sbyte* p2,
+			[MarshalAs(UnmanagedType.U1)] bool p3
+		);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern long GetAttributeIndex(PropertyTable* p0, AttributeDef* p1);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern long GetAttributeCount(PropertyTable* p0, AttributeDef* p1);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern long SetTableValue(PropertyTable* p0, Value* p1, long p2);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern long SetTableValueAt(PropertyTable* p0, Value* p1, long p2);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern long AppendTableValue(PropertyTable* p0, Value* p1, long p2);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern long GetTableValue(PropertyTable* p0, Value* p1);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern long CopyTableRange(PropertyTable* p0, long p1, long p2, long p3);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern long FillTableRange(PropertyTable* p0, long p1, long p2, Value* p3);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern void SetTableString(PropertyTable* p0, long p1, sbyte* p2, sbyte* p3);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern long FindTableString(PropertyTable* p0, long p1, sbyte* p2);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern void BindReferenceMap(PropertyTable* p0, ExternalReferenceMap* p1);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern void delete(void* p0, ulong p1);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern void delete(void* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void __std_exception_copy
+		(__std_exception_data* p0, __std_exception_data* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void ReportNativeError(sbyte* p0);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern void* AllocateBlock(ulong p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern int __CxxRegisterExceptionObject(void* p0, void* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void* memmove(void* p0, void* p1, ulong p2);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern void ZeroMemory(void* p0, ulong p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void __std_exception_destroy(__std_exception_data* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern ulong strnlen(sbyte* p0, ulong p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern int strtol(sbyte* p0, sbyte** p1, int p2);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void* __RTDynamicCast
+		(void* p0, int p1, void* p2, void* p3, int p4);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern UTF8String* CopyUtf8String
+		(UTF8String* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern MaterialWriterStream* OpenMaterialWriter(Package* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern SimpleMaterial* CreateSimpleMaterial(SimpleMaterial* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void ReleaseSimpleMaterial(SimpleMaterial* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void SetMaterialName(SimpleMaterial* p0, sbyte* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void SetMaterialColor
+		(SimpleMaterial* p0, SimpleMaterial.ColorType p1, SimpleMaterial.Color* p2);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void SetMaterialScalar
+		(SimpleMaterial* p0, SimpleMaterial.ScalarType p1, float p2);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern UTF8String* GetMaterialTexture
+		(SimpleMaterial* p0, UTF8String* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool WriteMaterialPair
+		(MaterialWriterStream* p0, UTF8String* p1, UTF8String* p2);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool WriteMaterialEntry
+		(MaterialWriterStream* p0, UTF8String* p1, UTF8String* p2);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern sbyte* GetUtf8Data(core.@string.UTF8String* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void ReleaseWideString(core.@string.WideString* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern core.@string.WideString* AssignWideChars
+		(core.@string.WideString* p0, char* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern IAssetLibraryManager* CreateAssetLibraryManager();
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern math.cb* CreateAffineTransform
+		(
+			math.cb* p0,
+			float p1,
+			float p2,
+			float p3,
+			float p4,
+			float p5,
+			float p6,
+			float p7,
+			float p8,
+			float p9
+		);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void ReleaseVector(math.bi* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern math.bi* AddVectors(math.bi* p0, math.bi* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern math.bi* SetVectorValues(math.bi* p0, double p1, double p2, double p3);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void ReleasePlane(math.bh* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern math.bh* SetPlaneNormal(math.bh* p0, float p1, float p2, float p3);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void ReleaseBox(math.er* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern math.er* SetBoxExtents(math.er* p0, float p1, float p2, float p3);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void ReleaseRay(math.bg* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern math.bg* SetRayDirection(math.bg* p0, double p1, double p2, double p3);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern float* GetMatrixElement(math.Vector3* p0, int p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void ReleaseMatrix(math.Vector3* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern math.Vector3* MultiplyMatrix(math.Vector3* p0, math.Vector3* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern math.Vector3* AssignMatrix(math.Vector3* p0, math.Vector3* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern float MatrixDeterminant(math.Vector3* p0, math.Vector3* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern math.Vector3* AddMatrix(math.Vector3* p0, math.Vector3* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern math.Vector3* TranslateMatrix(math.Vector3* p0, float p1, float p2, float p3);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern float GetQuaternionX(math.cq* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern float GetQuaternionY(math.cq* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern float GetQuaternionZ(math.cq* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern float* GetMatrixRow(math.Vector3* p0, int p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern math.IAffineTransform* CreateAffineFromRay
+		(math.cb* p0, math.bg* p1, float p2);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool MatricesNearlyEqual(math.Vector3* p0, math.Vector3* p1, float p2);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern float GetMatrixScale(math.Vector3* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal static extern float GetIdentityValue();
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern UTF8String* ConcatUtf8
+		(UTF8String* p0, UTF8String* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool WriteGeometryMesh
+		(
+			GeometryWriterStream* p0,
+			sbyte* p1,
+			uint p2,
+			uint p3,
+			[MarshalAs(UnmanagedType.U1)] bool p4,
+			[MarshalAs(UnmanagedType.U1)] bool p5,
+			[MarshalAs(UnmanagedType.U1)] bool p6
+		);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool WriteGeometryNode
+		(GeometryWriterStream* p0, ez* p1, [MarshalAs(UnmanagedType.U1)] bool p2);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool WriteGeometryFace
+		(
+			GeometryWriterStream* p0,
+			sbyte* p1,
+			uint p2,
+			uint p3,
+			[MarshalAs(UnmanagedType.U1)] bool p4,
+			float p5
+		);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool EndGeometryNode(GeometryWriterStream* p0, ez* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool IsGeometryOpen(GeometryWriterStream* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool FlushGeometry(GeometryWriterStream* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool WriteVertex
+		(
+			GeometryWriterStream* p0,
+			float p1,
+			float p2,
+			float p3
+		);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool WriteNormal
+		(
+			GeometryWriterStream* p0,
+			float p1,
+			float p2,
+			float p3
+		);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool WriteIndexedVertex
+		(
+			GeometryWriterStream* p0,
+			float p1,
+			float p2,
+			uint p3
+		);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool WriteTriangle
+		(GeometryWriterStream* p0, uint p1, uint p2, uint p3);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool WriteIndex(GeometryWriterStream* p0, uint p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void SetGeometryCount(GeometryWriterStream* p0, ulong p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern math.IAffineTransform* GetNodeTransform
+		(InstanceTreeNode* p0, InstanceTreeNode.PathID* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern CameraDefinition* SetCameraProjection
+		(CameraDefinition* p0, ICameraDefinition.Projection p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void ReleaseCamera(CameraDefinition* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void SetCameraPosition(CameraDefinition* p0, math.bh* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void SetCameraTarget(CameraDefinition* p0, math.bh* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void SetCameraBounds(CameraDefinition* p0, math.er* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void SetCameraNear(CameraDefinition* p0, float p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void SetCameraFar(CameraDefinition* p0, float p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void SetCameraFieldOfView(CameraDefinition* p0, float p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern Package* OpenPackage
+		(Package* p0, UTF8String* p1, IReadFileMap* p2);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void ClosePackage(Package* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool SetPackageCompression
+		(Package* p0, [MarshalAs(UnmanagedType.U1)] bool p1, Package.CompressionLevel p2);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool IsPackageValid(Package* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern Metadata* GetPackageMetadata(Package* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern GeometryWriterStream* OpenGeometryWriter(Package* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern InstanceTreeWriterStream* OpenInstanceTreeWriter(Package* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern CameraDefinitionWriterStream* OpenCameraWriter(Package* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void WriteInstanceNode
+		(InstanceTreeWriterStream* p0, InstanceTreeNode* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool WriteCameraDefinition
+		(CameraDefinitionWriterStream* p0, CameraDefinition* p1, uint* p2);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern ez* CreateNodeEntry(ez* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern ez* CreateNodeWithBounds(ez* p0, math.bh* p1, math.bh* p2);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void ReleaseNodeEntry(ez* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern math.bh* GetNodeMin(ez* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern math.bh* GetNodeMax(ez* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern ez* TransformNodeEntry
+		(ez* p0, ez* p1, math.IAffineTransform* p2);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern ez* MergeNodeEntries(ez* p0, ez* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void SetMetadataName(Metadata* p0, UTF8String* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void SetMetadataPath
+		(Metadata* p0, InstanceTreeNode.PathID* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void SetMetadataBounds(Metadata* p0, math.er* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void SetMetadataExtents(Metadata* p0, math.er* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void SetMetadataOrigin(Metadata* p0, math.er* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void SetMetadataUnit
+		(Metadata* p0, UTF8String* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void SetMetadataRange
+		(Metadata* p0, math.bi* p1, math.bi* p2);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void SetMetadataVectorName
+		(Metadata* p0, math.bi* p1, UTF8String* p2);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern CustomNumberProperty* AddNumberProperty
+		(Metadata* p0, UTF8String* p1, double p2);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern CustomNumberProperty* GetNumberProperty
+		(Metadata* p0, UTF8String* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern InstanceTreeNode* GetTransformNode
+		(math.IAffineTransform* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool IsNodeVisible(InstanceTreeNode* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern InstanceTreeNode* ApplyNodeTransform
+		(InstanceTreeNode* p0, math.IAffineTransform* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern InstanceTreeNode* ConcatNodeTransform
+		(InstanceTreeNode* p0, math.IAffineTransform* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern InstanceTreeNode* SetNodeTransform
+		(InstanceTreeNode* p0, math.IAffineTransform* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern InstanceTreeNode.PathID* GetNodePath(InstanceTreeNode* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void SetNodeId(InstanceTreeNode* p0, ulong p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void SetNodeVisible
+		(InstanceTreeNode* p0, [MarshalAs(UnmanagedType.U1)] bool p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool AddNamedChild
+		(
+			InstanceTreeNode* p0,
+			sbyte* p1,
+			uint p2,
+			InstanceTreeNode* p3
+		);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool InsertChildAt
+		(InstanceTreeNode* p0, uint p1, InstanceTreeNode* p2);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void SetNumberValue(CustomNumberProperty* p0, double p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern designdescription.DesignObject* GetDesignObjectParent
+		(designdescription.DesignObject* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void ReleaseDesignObject(designdescription.DesignObject* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern designdescription.DesignObject* SetDesignObjectName
+		(designdescription.DesignObject* p0, UTF8String* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern designdescription.DesignObject* AddDesignChild
+		(designdescription.DesignObject* p0, UTF8String* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern designdescription.DesignObject* FindDesignChild
+		(designdescription.DesignObject* p0, UTF8String* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern designdescription.DesignObject* LinkDesignObjects
+		(designdescription.DesignObject* p0, designdescription.DesignObject* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern designdescription.DesignObject* SetDesignValue
+		(designdescription.DesignObject* p0, UTF8String* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern designdescription.DesignDescription* GetDesignDescriptionRoot
+		(designdescription.DesignDescription* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void ReleaseDesignDescription(designdescription.DesignDescription* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern designdescription.DesignDescription* SetDesignTitle
+		(designdescription.DesignDescription* p0, UTF8String* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern designdescription.DesignDescription* SetDesignAuthor
+		(designdescription.DesignDescription* p0, UTF8String* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern designdescription.DesignDescription* SetDesignVersion
+		(designdescription.DesignDescription* p0, UTF8String* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern designdescription.DesignDescription* AttachDesignGraph
+		(
+			designdescription.DesignDescription* p0,
+			designdescription.DesignGraph* p1
+		);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool HasDesignKey
+		(designdescription.DesignDescription* p0, UTF8String* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern designdescription.DesignGraph* GetDesignGraphRoot
+		(designdescription.DesignGraph* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void ReleaseDesignGraph(designdescription.DesignGraph* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern designdescription.DesignGraph* FindGraphNode
+		(designdescription.DesignGraph* p0, UTF8String* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern designdescription.DesignGraph* AddGraphNode
+		(
+			designdescription.DesignGraph* p0,
+			designdescription.DesignObject* p1
+		);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern designdescription.DesignGraph* RemoveGraphNode
+		(
+			designdescription.DesignGraph* p0,
+			designdescription.DesignObject* p1
+		);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern UTF8String* JoinUtf8
+		(UTF8String* p0, UTF8String* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern core.@string.UTF8String* AppendWideString
+		(core.@string.UTF8String* p0, core.@string.WideString* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern core.@string.UTF8String* CopyUtf8
+		(core.@string.UTF8String* p0, core.@string.UTF8String* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void FreeBlock(void* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool IsUtf8Empty(core.@string.UTF8String* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern int CompareUtf8Chars(core.@string.UTF8String* p0, sbyte* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern int CompareUtf8Prefix
+		(core.@string.UTF8String* p0, sbyte* p1, ulong p2);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern int FillUtf8Char
+		(core.@string.UTF8String* p0, sbyte p1, ulong p2);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern core.@string.UTF8String* InsertUtf8Range
+		(
+			core.@string.UTF8String* p0,
+			core.@string.UTF8String* p1,
+			ulong p2,
+			int p3
+		);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern core.@string.UTF8String* ConcatUtf8Three
+		(
+			core.@string.UTF8String* p0,
+			core.@string.UTF8String* p1,
+			core.@string.UTF8String* p2
+		);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool StartsWithChars
+		(core.@string.UTF8String* p0, sbyte* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool StartsWithUtf8
+		(core.@string.UTF8String* p0, core.@string.UTF8String* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool EndsWithChars
+		(core.@string.UTF8String* p0, sbyte* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern core.@string.WideString* AssignWideFromUtf8
+		(core.@string.WideString* p0, core.@string.UTF8String* p1);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern char* GetWideChars(core.@string.WideString* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static extern bool IsWideEmpty(char* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void ReleaseCharBuffer(sbyte* p0);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal unsafe static extern void* _getFiberPtrId();
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal static extern void _cexit();
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal static extern void Sleep(uint p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal static extern void abort();
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	internal static extern void __security_init_cookie();
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern int __FrameUnwindFilter
+		(_EXCEPTION_POINTERS* p0);
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void** __current_exception_context();
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal static extern void terminate();
+
+	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	internal unsafe static extern void** __current_exception();
+
+	internal unsafe static sbyte* cJSON_Print(cJSON* item)
+	{
+		return print(item, 0, 1);
+	}
+
+	/// <summary>
+	/// The true flag is passed through to SetValueString. The same pointer is returned so calls can
+	/// be chained.
+	/// </summary>
+	internal unsafe static Value* SetValueFromString(Value* a, sbyte* str)
+	{
+		SetValueString(a, str, true);
+		return a;
+	}
+
+	internal unsafe static void ReleaseStringBuffer(bl* a)
+	{
+		ReleaseStringHandle((core.@string.UTF8String*)a);
+	}
+
+	internal unsafe static void ReleaseIterator(ck* a)
+	{
+	}
+
+	/// <summary>
+	/// Only the node pointer is stored. The list argument is ignored.
+	/// </summary>
+	internal unsafe static bo* InitListNode(bo* a, ci* _Pnode, cj* _Plist)
+	{
+		*(long*)a = (long)_Pnode;
+		return a;
+	}
+
+	internal unsafe static void ReleaseBlockType(cl._Bxty* a)
+	{
+	}
+
+	internal unsafe static void InitVectorHeader(bs* a)
+	{
+		*(long*)a = (long)ut((cm*)a);
+	}
+
+	internal unsafe static void InitDequeHeader(bt* a)
+	{
+		*(long*)a = (long)uu((cn*)a);
+	}
+
+	internal unsafe static void InitMapHeader(bw* a)
+	{
+		*(long*)a = (long)uw((cp*)a);
+	}
+
+	internal unsafe static ulong GetMaxSize(aq* a)
+	{
+		// This is long.MaxValue. It is the size limit reported for this allocator type.
+		return 9223372036854775807uL;
+	}
+
+	/// <summary>
+	/// Each allocator in this family guards the multiplication before doing it. The count limit is
+	/// the largest count whose byte size still fits in a ulong. Here that is ulong.MaxValue / 64 =
+	/// 288230376151711743, so any count above it would overflow _Count * 64.
+	/// </summary>
+	internal unsafe static cc* AllocateNodeArray(cm* a, ulong _Count)
+	{
+		if (_Count > 288230376151711743L)
+		{
+			su();
+		}
+		ulong num = _Count * 64;
+		void* value;
+		// Requests below 4096 bytes go to AllocateBlock, and larger ones go through wx. A count of
+		// zero allocates nothing and returns null, so callers must accept a null array for an
+		// empty request.
+		if (num < 4096)
+		{
+			if (num != 0)
+			{
+				value = AllocateBlock(num);
+			}
+			else
+			{
+				value = null;
+			}
+		}
+		else
+		{
+			value = wx(num);
+		}
+		return (cc*)(nint)value;
+	}
+
+	internal unsafe static ce* AllocateValueArray(cn* a, ulong _Count)
+	{
+		if (_Count > 288230376151711743L)
+		{
+			su();
+		}
+		ulong num = _Count * 64;
+		void* value;
+		if (num < 4096)
+		{
+			if (num != 0)
+			{
+				value = AllocateBlock(num);
+			}
+			else
+			{
+				value = null;
+			}
+		}
+		else
+		{
+			value = wx(num);
+		}
+		return (ce*)(nint)value;
+	}
+
+	internal unsafe static cg* AllocateSetNodes(co* a, ulong _Count)
+	{
+		// The element size here is 72 bytes, so the limit is ulong.MaxValue / 72 =
+		// 256204778801521550.
+		if (_Count > 256204778801521550L)
+		{
+			su();
+		}
+		ulong num = _Count * 72;
+		void* value;
+		if (num < 4096)
+		{
+			if (num != 0)
+			{
+				value = AllocateBlock(num);
+			}
+			else
+			{
+				value = null;
+			}
+		}
+		else
+		{
+			value = wx(num);
+		}
+		return (cg*)(nint)value;
+	}
+
+	internal unsafe static ci* AllocateMapNodes(cp* a, ulong _Count)
+	{
+		// The element size here is 88 bytes, so the limit is ulong.MaxValue / 88 =
+		// 209622091746699450.
+		if (_Count > 209622091746699450L)
+		{
+			su();
+		}
+		ulong num = _Count * 88;
+		void* value;
+		if (num < 4096)
+		{
+			if (num != 0)
+			{
+				value = AllocateBlock(num);
+			}
+			else
+			{
+				value = null;
+			}
+		}
+		else
+		{
+			value = wx(num);
+		}
+		return (ci*)(nint)value;
+	}
+
+	internal unsafe static ca* AllocateListNodes(bz* a, ulong _Count)
+	{
+		if (_Count > 288230376151711743L)
+		{
+			su();
+		}
+		ulong num = _Count * 64;
+		void* value;
+		if (num < 4096)
+		{
+			if (num != 0)
+			{
+				value = AllocateBlock(num);
+			}
+			else
+			{
+				value = null;
+			}
+		}
+		else
+		{
+			value = wx(num);
+		}
+		return (ca*)(nint)value;
+	}
+
+	internal unsafe static void ReleaseNodeStorage(de* a)
+	{
+		vx((cw*)a);
+	}
+
+	internal unsafe static void ReleaseValueStorage(df* a)
+	{
+		vy((cy*)a);
+	}
+
+	internal unsafe static void ReleaseSetStorage(dg* a)
+	{
+		vz((da*)a);
+	}
+
+	internal unsafe static void ReleaseMapStorage(dh* a)
+	{
+		wa((dd*)a);
+	}
+
+	internal unsafe static void ResetContainer(eb* a)
+	{
+		xs(a);
+	}
+
+	/// <summary>
+	/// The first field holds a pointer to a 24-byte block. That block is handed to yk first and
+	/// freed afterwards, so the delete must stay after the yk call.
+	/// </summary>
+	internal unsafe static void ReleaseBuffer(ec* a)
+	{
+		yk((ee*)a, (nint)(*(long*)a));
+		delete((void*)(nint)(*(long*)a), 24);
+	}
+
+	internal unsafe static ed* AllocateBufferSlots(ee* a, ulong _Count)
+	{
+		// The element size here is 24 bytes, so the limit is ulong.MaxValue / 24 =
+		// 768614336404564650.
+		if (_Count > 768614336404564650L)
+		{
+			su();
+		}
+		ulong num = _Count * 24;
+		void* value;
+		if (num < 4096)
+		{
+			if (num != 0)
+			{
+				value = AllocateBlock(num);
+			}
+			else
+			{
+				value = null;
+			}
+		}
+		else
+		{
+			value = wx(num);
+		}
+		return (ed*)(nint)value;
+	}
+
+	internal unsafe static void ReleaseIteratorBase(eh* a)
+	{
+		yo((ei*)a);
+	}
+
+	/// <summary>
+	/// Returns the middle of the box in model space: the midpoint of Min and Max is taken in the
+	/// box's own coordinates and then mapped through bbox.Transform. For example, Min (0,0,0) and
+	/// Max (4,2,6) with an identity transform give (2,1,3).
+	/// </summary>
+	internal static XYZ GetBoxCenter(BoundingBoxXYZ bbox)
+	{
+		XYZ center = bbox.get_Bounds(0).Add(bbox.get_Bounds(1)).Divide(2.0);
+		return bbox.Transform.OfPoint(center);
+	}
+
+	/// <summary>
+	/// Builds the plane of one face of the box. dim picks the axis (0 = X, 1 = Y, 2 = Z) and idx
+	/// picks the side (0 = Min face, 1 = Max face). Only 0, 1 and 2 are handled for dim; any other
+	/// value leaves normal null, so the Multiply call below throws.
+	/// </summary>
+	internal static Plane GetBoxPlane(BoundingBoxXYZ bbox, int dim, int idx)
+	{
+		XYZ normal;
+		XYZ origin = null;
+		normal = null;
+		// The face is found by reading a single coordinate of Min or Max. For example, dim 2 with
+		// idx 1 on a box whose Max is (4,2,6) reads 6, which gives the plane z = 6 before any
+		// transform is applied.
+		var coord = bbox.get_Bounds(idx)[dim];
+		switch (dim)
+		{
+			case 0:
+				origin = new XYZ(coord, 0.0, 0.0);
+				normal = new XYZ(1.0, 0.0, 0.0);
+				break;
+			case 1:
+				origin = new XYZ(0.0, coord, 0.0);
+				normal = new XYZ(0.0, 1.0, 0.0);
+				break;
+			case 2:
+				origin = new XYZ(0.0, 0.0, coord);
+				normal = new XYZ(0.0, 0.0, 1.0);
+				break;
+		}
+		// The normal is negated for the Min face, so each face plane's normal points away from the
+		// box on its own axis. For example, the Min face on X gets (-1,0,0) and the Max face gets
+		// (1,0,0).
+		normal = normal.Multiply((idx != 0) ? 1.0 : (-1.0));
+		// The origin and normal are both mapped through the inverse of the box transform, so they
+		// stay in the same frame as each other.
+		var transform = bbox.Transform.Inverse;
+		origin = transform.OfPoint(origin);
+		normal = transform.OfVector(normal);
+		return Plane.CreateByNormalAndOrigin(normal, origin);
+	}
+
+	/// <summary>
+	/// Reports whether a parameter falls inside the line's end parameters, widened by 1e-9 at each
+	/// end so that hits landing exactly on an endpoint are not lost to rounding.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool IsParameterOnLine(Line line, double param)
+	{
+		// An unbound line runs without end, so every parameter counts as on it.
+		if (!((Curve)line).IsBound)
+		{
+			return true;
+		}
+		int num = (((double)((Curve)line).GetEndParameter(0) - 1E-09 <= param && param <= (double)((Curve)line).GetEndParameter(1) + 1E-09) ? 1 : 0);
+		return (byte)num != 0;
+	}
+
+	/// <summary>
+	/// Intersects the line with the plane and returns null if they do not meet or if the hit falls
+	/// outside a bound line. With normal n, plane origin O, line origin P and direction d, the
+	/// parameter is t = n·(O−P) / n·d. For example, the plane z = 5 and a line from (0,0,0) along
+	/// (0,0,1) give t = 5/1 = 5, which is the point (0,0,5).
+	/// </summary>
+	internal static XYZ IntersectPlaneLine(Plane plane, Line line)
+	{
+		XYZ origin = plane.Origin;
+		XYZ normal = plane.Normal;
+		XYZ offset = origin - line.Origin;
+		var denominator = normal.DotProduct(line.Direction);
+		var numerator = normal.DotProduct(offset);
+		// When n·d is within 1e-9 of zero, the line is parallel to the plane. Both outcomes below
+		// return null, whether the line lies in the plane or runs beside it.
+		if (Math.Abs(denominator) <= 1E-09)
+		{
+			int coplanar;
+			if (Math.Abs(numerator) <= 1E-09)
+			{
+				coplanar = 1;
+			}
+			else
+			{
+				coplanar = 0;
+			}
+			if ((byte)coplanar != 0)
+			{
+				return null;
+			}
+			return null;
+		}
+		var param = numerator / denominator;
+		if (!IsParameterOnLine(line, param))
+		{
+			return null;
+		}
+		// The parameter is passed to Evaluate unnormalized (the false argument), which matches the
+		// raw end parameters that IsParameterOnLine checked.
+		return ((Curve)line).Evaluate(param, false);
+	}
+
+	/// <summary>
+	/// Grows the box by the same amount on every side, in the box's own coordinates. For example,
+	/// Min (0,0,0), Max (4,2,6) and a value of 1 give (-1,-1,-1) and (5,3,7). A negative value
+	/// shrinks the box, and once it exceeds half the smallest extent, Min ends up greater than Max
+	/// on that axis.
+	/// </summary>
+	internal static void ExtendBox(BoundingBoxXYZ bbox, double extendValue)
+	{
+		XYZ max;
+		XYZ min = bbox.get_Bounds(0);
+		max = bbox.get_Bounds(1);
+		bbox.set_Bounds(0, new XYZ(min.X - extendValue, min.Y - extendValue, min.Z - extendValue));
+		bbox.set_Bounds(1, new XYZ(max.X + extendValue, max.Y + extendValue, max.Z + extendValue));
+	}
+
+	/// <summary>
+	/// The proxy pointer is read and the field is zeroed before the 16-byte proxy is deleted, so
+	/// the container is never left pointing at freed memory.
+	/// </summary>
+	internal unsafe static void ReleaseProxyContainer(eq* a)
+	{
+		zc(a);
+		var proxy = (_Container_proxy*)(nint)(*(long*)a);
+		*(long*)a = 0L;
+		delete((void*)proxy, 16);
+	}
+
+	internal unsafe static _Container_proxy* AllocateProxyArray(ew* a, ulong _Count)
+	{
+		// The element size here is 16 bytes, so the limit is ulong.MaxValue / 16 =
+		// 1152921504606846975.
+		if (_Count > 1152921504606846975L)
+		{
+			su();
+		}
+		ulong num = _Count * 16;
+		void* value;
+		if (num < 4096)
+		{
+			if (num != 0)
+			{
+				value = AllocateBlock(num);
+			}
+			else
+			{
+				value = null;
+			}
+		}
+		else
+		{
+			value = wx(num);
+		}
+		return (_Container_proxy*)(nint)value;
+	}
+
+	internal unsafe static InstanceTreeNode** AllocateInstanceNodePointers(es* a, ulong _Count)
+	{
+		// This array holds 8-byte pointers, so the limit is ulong.MaxValue / 8 =
+		// 2305843009213693951.
+		if (_Count > 2305843009213693951L)
+		{
+			su();
+		}
+		ulong num = _Count * 8;
+		void* value;
+		if (num < 4096)
+		{
+			if (num != 0)
+			{
+				value = AllocateBlock(num);
+			}
+			else
+			{
+				value = null;
+			}
+		}
+		else
+		{
+			value = wx(num);
+		}
+		return (InstanceTreeNode**)(nint)value;
+	}
+
+	internal unsafe static InstanceTreeNode*** AllocateInstanceNodeMatrix(eu* a, ulong _Count)
+	{
+		if (_Count > 2305843009213693951L)
+		{
+			su();
+		}
+		ulong num = _Count * 8;
+		void* value;
+		if (num < 4096)
+		{
+			if (num != 0)
+			{
+				value = AllocateBlock(num);
+			}
+			else
+			{
+				value = null;
+			}
+		}
+		else
+		{
+			value = wx(num);
+		}
+		return (InstanceTreeNode***)(nint)value;
+	}
+
+	internal unsafe static void ReleaseAbstractStorage(fg* a)
+	{
+		abs((fz*)a, (gg*)a);
+	}
+
+	internal unsafe static void ReleaseOffsetStorage(fh* a)
+	{
+		abo((fx*)a, (gf*)a);
+	}
+
+	internal unsafe static void ReleaseCountedStorage(fi* a)
+	{
+		abl((fv*)a, (ge*)a);
+	}
+
+	internal unsafe static void ClearPropertyRange(fn* a)
+	{
+		aax(a);
+	}
+
+	internal unsafe static void ClearPropertyTable(fq* a)
+	{
+		aay(a);
+	}
+
+	internal unsafe static void ReleasePropertyRange(fn* a, IPropertyConstTable.IProperty** _First, IPropertyConstTable.IProperty** _Last)
+	{
+	}
+
+	internal unsafe static ToJSON.FileReference* AllocateFileReferences(ef* a, ulong _Count)
+	{
+		// The element size here is 56 bytes, so the limit is ulong.MaxValue / 56 =
+		// 329406144173384850.
+		if (_Count > 329406144173384850L)
+		{
+			su();
+		}
+		ulong num = _Count * 56;
+		void* value;
+		if (num < 4096)
+		{
+			if (num != 0)
+			{
+				value = AllocateBlock(num);
+			}
+			else
+			{
+				value = null;
+			}
+		}
+		else
+		{
+			value = wx(num);
+		}
+		return (ToJSON.FileReference*)(nint)value;
+	}
+
+	internal unsafe static IPropertyConstTable.IProperty** AllocatePropertyPointers(gb* a, ulong _Count)
+	{
+		if (_Count > 2305843009213693951L)
+		{
+			su();
+		}
+		ulong num = _Count * 8;
+		void* value;
+		if (num < 4096)
+		{
+			if (num != 0)
+			{
+				value = AllocateBlock(num);
+			}
+			else
+			{
+				value = null;
+			}
+		}
+		else
+		{
+			value = wx(num);
+		}
+		return (IPropertyConstTable.IProperty**)(nint)value;
+	}
+
+	internal unsafe static core.@string.UTF8String* AllocateUtf8Strings(gd* a, ulong _Count)
+	{
+		if (_Count > 768614336404564650L)
+		{
+			su();
+		}
+		ulong num = _Count * 24;
+		void* value;
+		if (num < 4096)
+		{
+			if (num != 0)
+			{
+				value = AllocateBlock(num);
+			}
+			else
+			{
+				value = null;
+			}
+		}
+		else
+		{
+			value = wx(num);
+		}
+		return (core.@string.UTF8String*)(nint)value;
+	}
+
+	internal unsafe static fu* AllocateAbstractNodes(ge* a, ulong _Count)
+	{
+		if (_Count > 288230376151711743L)
+		{
+			su();
+		}
+		ulong num = _Count * 64;
+		void* value;
+		if (num < 4096)
+		{
+			if (num != 0)
+			{
+				value = AllocateBlock(num);
+			}
+			else
+			{
+				value = null;
+			}
+		}
+		else
+		{
+			value = wx(num);
+		}
+		return (fu*)(nint)value;
+	}
+
+	internal unsafe static fw* AllocateOffsetNodes(gf* a, ulong _Count)
+	{
+		if (_Count > 288230376151711743L)
+		{
+			su();
+		}
+		ulong num = _Count * 64;
+		void* value;
+		if (num < 4096)
+		{
+			if (num != 0)
+			{
+				value = AllocateBlock(num);
+			}
+			else
+			{
+				value = null;
+			}
+		}
+		else
+		{
+			value = wx(num);
+		}
+		return (fw*)(nint)value;
+	}
+
+	internal unsafe static fy* AllocateCountedNodes(gg* a, ulong _Count)
+	{
+		if (_Count > 288230376151711743L)
+		{
+			su();
+		}
+		ulong num = _Count * 64;
+		void* value;
+		if (num < 4096)
+		{
+			if (num != 0)
+			{
+				value = AllocateBlock(num);
+			}
+			else
+			{
+				value = null;
+			}
+		}
+		else
+		{
+			value = wx(num);
+		}
+		return (fy*)(nint)value;
+	}
+
+	internal unsafe static void ReleaseVectorStorage(gr* a)
+	{
+		acv((gm*)a);
+	}
+
+	internal unsafe static void ReleaseListStorage(gs* a)
+	{
+		acw((go*)a);
+	}
+
+	internal unsafe static void ReleaseQueueStorage(gt* a)
+	{
+		acx((gq*)a);
+	}
+
+	/// <summary>
+	/// A null colour and an invalid colour are both treated as not set.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool IsColorValid(Color color)
+	{
+		int result;
+		if ((object)color != null && color.IsValid)
+		{
+			result = 1;
+		}
+		else
+		{
+			result = 0;
+		}
+		return (byte)result != 0;
+	}
+
+	/// <summary>
+	/// Any non-zero transparency counts as active, so 0 is the only value that means fully opaque.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool IsTransparencyActive(byte transparency)
+	{
+		return (byte)((transparency != 0) ? 1 : 0) != 0;
+	}
+
+	/// <summary>
+	/// Equality is checked first. After that, two colours match only when both are non-null and
+	/// valid and their red, green and blue components are the same. An invalid colour never matches
+	/// a different instance here.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool ColorsEqual(Color color1, Color color2)
+	{
+		if (color1.Equals(color2))
+		{
+			return true;
+		}
+		int result = 0;
+		if ((object)color1 != null && color1.IsValid)
+		{
+			int secondValid;
+			if ((object)color2 != null && color2.IsValid)
+			{
+				secondValid = 1;
+			}
+			else
+			{
+				secondValid = 0;
+			}
+			if ((byte)secondValid != 0 && color1.Blue == color2.Blue && color1.Red == color2.Red && color1.Green == color2.Green)
+			{
+				result = 1;
+			}
+		}
+		return (byte)result != 0;
+	}
+
+	/// <summary>
+	/// A null settings object is treated as having no pattern. Otherwise, either surface pattern
+	/// being visible is enough.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool HasPatternOverride(OverrideGraphicSettings ovgs)
+	{
+		int result = 0;
+		if ((object)ovgs != null)
+		{
+			if (ovgs.IsSurfaceForegroundPatternVisible || ovgs.IsSurfaceBackgroundPatternVisible)
+			{
+				result = 1;
+			}
+		}
+		return (byte)result != 0;
+	}
+
+	/// <summary>
+	/// The foreground colour wins when both patterns are visible. The background colour is used
+	/// only when foreground is hidden. The result is null when neither pattern is visible or ovgs
+	/// is null.
+	/// </summary>
+	internal static Color GetPatternColor(OverrideGraphicSettings ovgs)
+	{
+		Color result = null;
+		if (HasPatternOverride(ovgs))
+		{
+			if (ovgs.IsSurfaceForegroundPatternVisible)
+			{
+				result = ovgs.SurfaceForegroundPatternColor;
+			}
+			else
+			{
+				result = ovgs.SurfaceBackgroundPatternColor;
+			}
+		}
+		return result;
+	}
+
+	internal static void ThrowNestedLoadFailure(Exception innerException, Exception nestedException)
+	{
+		throw new ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+	}
+
+	internal static void ThrowModuleLoadError(string errorMessage)
+	{
+		throw new ModuleLoadException(errorMessage);
+	}
+
+	internal static void ThrowModuleLoadErrorWithCause(string errorMessage, Exception innerException)
+	{
+		throw new ModuleLoadException(errorMessage, innerException);
+	}
+
+	internal static void RegisterUnloadHandler(EventHandler handler)
+	{
+		ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+	}
+
+	/// <summary>
+	/// Returns true only when the native DllMain reason is above 1, meaning a reason other than 0
+	/// or 1.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool __scrt_is_safe_for_managed_code()
+	{
+		int num;
+		if (__scrt_native_dllmain_reason > 1u)
+		{
+			num = 1;
+		}
+		else
+		{
+			num = 0;
+		}
+		return num != 0;
+	}
+
+	/// <summary>
+	/// Always returns 0, whatever cookie is passed in.
+	/// </summary>
+	[SecuritySafeCritical]
+	internal unsafe static int KeepCookieAlive(void* cookie)
+	{
+		GC.KeepAlive(int.MaxValue);
+		return 0;
+	}
+
+	[SecuritySafeCritical]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool ShouldRunExitHandlers()
+	{
+		int num;
+		// Exit handlers run in two cases: when aek() holds and ra is clear, or when ael() holds,
+		// rg is clear and native startup never ran.
+		if ((aek() && !ra) || (ael() && !rg && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_native_startup_not_initialized))
+		{
+			num = 1;
+		}
+		else
+		{
+			num = 0;
+		}
+		return (byte)num != 0;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool IsExitPending()
+	{
+		return qy;
+	}
+
+	internal static void ResetHandlerCount()
+	{
+		ExitHandlerCount = 0;
+	}
+
+	internal static void ResetExitGuard()
+	{
+		ExitGuard = 0;
+	}
+
+	internal static void ResetStartupComplete()
+	{
+		StartupComplete = false;
+	}
+
+	internal static void ResetInitProgress()
+	{
+		InitProgress = Progress.Default;
+	}
+
+	internal static void ResetUnloadProgress()
+	{
+		UnloadProgress = Progress.Default;
+	}
+
+	internal static void ResetCleanupProgress()
+	{
+		CleanupProgress = Progress.Default;
+	}
+
+	internal static void ResetShutdownProgress()
+	{
+		ShutdownProgress = Progress.Default;
+	}
+
+	[SecuritySafeCritical]
+	internal unsafe static void InitLanguageSupport(LanguageSupport* a)
+	{
+		SetModuleErrorMessage((hf*)a, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		aeo();
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal unsafe static void RegisterUnloadEvents(LanguageSupport* a)
+	{
+		SetModuleErrorMessage((hf*)a, "The C++ module failed to load during registration for the unload events.\n");
+		RegisterUnloadHandler(OnAppDomainUnload);
+	}
+
+	[SecurityCritical]
+	internal static void RunAppExitCallback()
+	{
+		_app_exit_callback();
+	}
+
+	/// <summary>
+	/// The order matters. The exit callbacks run first, and the native CRT is torn down with _cexit
+	/// only if rd was set. Startup state and rd are then reset so the teardown cannot run a second
+	/// time.
+	/// </summary>
+	[SecurityCritical]
+	internal unsafe static int RunExitCallbacks(void* cookie)
+	{
+		_exit_callback();
+		ra = false;
+		if (rd)
+		{
+			_cexit();
+			__scrt_current_native_startup_state = __scrt_native_startup_state.__scrt_native_startup_not_initialized;
+			rd = false;
+		}
+		rg = false;
+		return 0;
+	}
+
+	/// <summary>
+	/// The Exchange on ExitGuard lets only the first caller through, so the exit callbacks run at
+	/// most once per domain even if unload fires again. Nothing happens while ExitHandlerCount is
+	/// 0.
+	/// </summary>
+	[PrePrepareMethod]
+	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+	[SecurityCritical]
+	internal static void OnAppDomainUnload(object A_0, EventArgs A_1)
+	{
+		if (ExitHandlerCount != 0 && Interlocked.Exchange(ref ExitGuard, 1) == 0)
+		{
+			// Only the caller that brings rb down to zero runs aff. The app exit callbacks still
+			// run before it.
+			var flag = Interlocked.Decrement(ref rb) == 0;
+			RunAppExitCallback();
+			if ((byte)(flag ? 1 : 0) != 0)
+			{
+				aff();
+			}
+		}
+	}
+
+	/// <summary>
+	/// Undoes the rb increment from LoadNativeModule after a failed load. Any exception raised
+	/// while doing so is wrapped together with the original one, so neither is lost.
+	/// </summary>
+	[DebuggerStepThrough]
+	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+	[SecurityCritical]
+	internal unsafe static void HandleUnloadFailure(LanguageSupport* a, Exception innerException)
+	{
+		try
+		{
+			var flag = Interlocked.Decrement(ref rb) == 0;
+			RunAppExitCallback();
+			if (flag)
+			{
+				aff();
+			}
+		}
+		catch (Exception nestedException)
+		{
+			ThrowNestedLoadFailure(innerException, nestedException);
+		}
+	}
+
+	[SecurityCritical]
+	internal unsafe static LanguageSupport* CreateLanguageSupportHandle(LanguageSupport* a)
+	{
+		AllocateModuleErrorHandle((hf*)a);
+		return a;
+	}
+
+	[SecurityCritical]
+	internal unsafe static void FreeLanguageSupportHandle(LanguageSupport* a)
+	{
+		FreeModuleErrorHandle((hf*)a);
+	}
+
+	/// <summary>
+	/// The error message is replaced at each stage. If the load fails, the message then tells which
+	/// stage was reached.
+	/// </summary>
+	[DebuggerStepThrough]
+	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+	[SecurityCritical]
+	internal unsafe static void LoadNativeModule(LanguageSupport* a)
+	{
+		var flag = false;
+		RuntimeHelpers.PrepareConstrainedRegions();
+		try
+		{
+			SetModuleErrorMessage((hf*)a, "The C++ module failed to load.\n");
+			// The increment sits in the finally of a constrained region, so it cannot be cut off
+			// between changing rb and setting the flag. The flag lets the catch undo the increment
+			// only when it really happened.
+			RuntimeHelpers.PrepareConstrainedRegions();
+			try
+			{
+			}
+			finally
+			{
+				Interlocked.Increment(ref rb);
+				flag = true;
+			}
+			afc(a);
+		}
+		catch (Exception ex)
+		{
+			if (flag)
+			{
+				HandleUnloadFailure(a, ex);
+			}
+			// This always throws. HandleUnloadFailure above either returns or throws its own
+			// nested failure.
+			ThrowModuleLoadErrorWithCause(GetModuleErrorMessage((hf*)a), ex);
+		}
+	}
+
+	/// <summary>
+	/// The slot at a holds a GCHandle, allocated by AllocateModuleErrorHandle, whose target is the
+	/// current message string. It must be allocated before the get and set calls below and freed
+	/// only once.
+	/// </summary>
+	[SecuritySafeCritical]
+	internal unsafe static string GetModuleErrorMessage(hf* a)
+	{
+		return (string)((GCHandle)new IntPtr(*(long*)a)).Target;
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal unsafe static hf* SetModuleErrorMessage(hf* a, string t)
+	{
+		var handle = (GCHandle)new IntPtr(*(long*)a);
+		handle.Target = t;
+		return a;
+	}
+
+	[SecurityCritical]
+	[DebuggerStepThrough]
+	internal unsafe static void FreeModuleErrorHandle(hf* a)
+	{
+		// The slot is zeroed after Free so a later read cannot reuse a freed handle.
+		var handle = (GCHandle)new IntPtr(*(long*)a);
+		handle.Free();
+		*(long*)a = 0L;
+	}
+
+	[DebuggerStepThrough]
+	[SecuritySafeCritical]
+	internal unsafe static hf* AllocateModuleErrorHandle(hf* a)
+	{
+		// The handle starts out with a null target. SetModuleErrorMessage fills it in later.
+		IntPtr value = (IntPtr)GCHandle.Alloc(null);
+		*(long*)a = (long)value;
+		return a;
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal unsafe static ValueType GetManagedHandleValue()
+	{
+		if (ManagedHandle != null)
+		{
+			return (ValueType)GCHandle.FromIntPtr(new IntPtr(ManagedHandle));
+		}
+		return null;
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal unsafe static void SetManagedHandleValue(object value)
+	{
+		ManagedHandle = null;
+		afs(value);
+	}
+
+	[SecurityCritical]
+	[DebuggerStepThrough]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool HasManagedHandle()
+	{
+		int num;
+		if (aft() == null)
+		{
+			num = 0;
+		}
+		else
+		{
+			num = 1;
+		}
+		return (byte)num != 0;
+	}
+
+	/// <summary>
+	/// The first caller creates the managed handle and resets the count. Every call then adds one,
+	/// and afu runs when DecrementInitCount brings the count back to zero.
+	/// </summary>
+	[SecurityCritical]
+	[DebuggerStepThrough]
+	internal static void IncrementInitCount()
+	{
+		if (!HasManagedHandle())
+		{
+			SetManagedHandleValue(new object());
+			ReferenceCount = 0;
+		}
+		ReferenceCount++;
+	}
+
+	[SecurityCritical]
+	[DebuggerStepThrough]
+	internal static void DecrementInitCount()
+	{
+		ReferenceCount--;
+		if (ReferenceCount == 0)
+		{
+			afu();
+		}
+	}
+
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool BeginInitScope()
+	{
+		// Returns whether the handle exists after the count has been raised. The callers below set
+		// up their exit lists only when this is true.
+		IncrementInitCount();
+		return HasManagedHandle();
+	}
+
+	[SecurityCritical]
+	[DebuggerStepThrough]
+	internal static void EndInitScope()
+	{
+		DecrementInitCount();
+	}
+
+	[SecurityCritical]
+	[DebuggerStepThrough]
+	internal unsafe static int _initatexit_m()
+	{
+		var flag = true;
+		var result = 0;
+		if (BeginInitScope() == flag)
+		{
+			// The exit list is 256 bytes, which gives room for 32 function pointers of 8 bytes
+			// each; that is why the size is 32. The begin pointer is stored encoded with
+			// EncodePointer and has to be decoded before use. When begin equals end, the list is
+			// empty.
+			var num = Marshal.AllocHGlobal(256);
+			__onexitbegin_m = (delegate*<void>*)EncodePointer((void*)num);
+			// This setup returns 1 only when the scope began. Otherwise it returns 0 and leaves
+			// the list untouched.
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size_m = 32uL;
+			result = 1;
+		}
+		return result;
+	}
+
+	[SecurityCritical]
+	[DebuggerStepThrough]
+	internal unsafe static int _initatexit_app_domain()
+	{
+		var flag = true;
+		// Unlike _initatexit_m, this always returns 1, even when the list was not set up.
+		if (BeginInitScope() == flag)
+		{
+			var num = Marshal.AllocHGlobal(256);
+			__onexitbegin_app_domain = (delegate*<void>*)EncodePointer((void*)num);
+			__onexitend_app_domain = __onexitbegin_app_domain;
+			__exit_list_size_app_domain = 32uL;
+		}
+		return 1;
+	}
+
+	[DebuggerStepThrough]
+	internal static ModuleHandle GetThisModuleHandle()
+	{
+		return typeof(ThisModule).Module.ModuleHandle;
+	}
+
+	/// <summary>
+	/// The pointer value is treated as a metadata token and resolved against this module, so it
+	/// only works for methods defined in this same module.
+	/// </summary>
+	[DebuggerStepThrough]
+	[SecurityCritical]
+	internal unsafe static delegate*<void*> ResolveMethodPointer(delegate*<void*> methodToken)
+	{
+		return (delegate*<void*>)(void*)GetThisModuleHandle()
+			.ResolveMethodHandle((int)(nint)methodToken)
+			.GetFunctionPointer();
+	}
+}
