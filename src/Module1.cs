@@ -216,6 +216,7 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern PropertyDatabase* CreatePropertyDatabase(PropertyDatabase* p0);
 
+	[DllImport("lmvnative")]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern void DestroyPropertyDatabase(PropertyDatabase* p0);
@@ -241,11 +242,13 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static extern bool HasDatabaseProperty(PropertyDatabase* p0, sbyte* p1);
 
+	[DllImport("lmvnative")]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static extern bool IsDatabaseOpen(PropertyDatabase* p0);
 
+	[DllImport("lmvnative")]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -264,6 +267,7 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern PropertyTable* CreatePropertyTable(PropertyTable* p0);
 
+	[DllImport("lmvnative")]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern void DestroyPropertyTable(PropertyTable* p0);
@@ -323,10 +327,12 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern void BindReferenceMap(PropertyTable* p0, ExternalReferenceMap* p1);
 
+	[DllImport("lmvnative")]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern void delete(void* p0, ulong p1);
 
+	[DllImport("lmvnative")]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern void delete(void* p0);
@@ -342,6 +348,7 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void ReportNativeError(sbyte* p0);
 
+	[DllImport("lmvnative")]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern void* AllocateBlock(ulong p0);
@@ -356,6 +363,7 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void* memmove(void* p0, void* p1, ulong p2);
 
+	[DllImport("lmvnative")]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern void ZeroMemory(void* p0, ulong p1);

@@ -54,16 +54,16 @@ namespace RVT2LMV
             pdb.PropertyTable* table = m_pTable;
             if (table != null)
             {
-                NativeMethods.DestroyPropertyTable(table);
-                NativeMethods.Delete(table, 96UL);
+                Module1.DestroyPropertyTable(table);
+                Module1.delete(table, 96UL);
                 m_pTable = null;
             }
 
             pdb.PropertyDatabase* database = m_pDB;
             if (database != null)
             {
-                NativeMethods.DestroyPropertyDatabase(database);
-                NativeMethods.Delete(database, 8UL);
+                Module1.DestroyPropertyDatabase(database);
+                Module1.delete(database, 8UL);
                 m_pDB = null;
             }
 
@@ -77,12 +77,12 @@ namespace RVT2LMV
 
         public unsafe void BeginTransaction()
         {
-            NativeMethods.IsDatabaseOpen(m_pDB);
+            Module1.IsDatabaseOpen(m_pDB);
         }
 
         public unsafe void CommitTransaction()
         {
-            NativeMethods.IsDatabaseDirty(m_pDB);
+            Module1.IsDatabaseDirty(m_pDB);
         }
 
         /// <summary>

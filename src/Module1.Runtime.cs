@@ -1,0 +1,196 @@
+using System;
+using System.Runtime.InteropServices;
+using autodesk.cloudplatform.package;
+using e;
+using std;
+
+// Module1's runtime helpers that the decompiled file calls but lacks, in their plainest working
+// form. None of them is on a job's path except the node stack and yk (through ReleaseBuffer).
+internal partial class Module1
+{
+	internal static bool ra;
+	internal static int rb;
+	internal static bool rd;
+	internal static bool rg;
+	internal static bool qy;
+	internal unsafe static delegate*<void>* __onexitbegin_m;
+	internal unsafe static delegate*<void>* __onexitend_m;
+	internal static ulong __exit_list_size_m;
+	internal static __scrt_native_startup_state __scrt_current_native_startup_state;
+	internal static uint __scrt_native_dllmain_reason;
+
+	internal enum Progress { Default, Started, Finished }
+
+	internal enum __scrt_native_startup_state { __scrt_native_startup_not_initialized, __scrt_native_startup_initializing, __scrt_native_startup_initialized }
+
+	internal class ThisModule { }
+
+	internal class ModuleUninitializer
+	{
+		internal static readonly ModuleUninitializer _ModuleUninitializer = new ModuleUninitializer();
+
+		internal void AddHandler(EventHandler handler)
+		{
+			AppDomain.CurrentDomain.DomainUnload += handler;
+		}
+	}
+
+	internal class ModuleLoadException : Exception
+	{
+		internal ModuleLoadException(string message) : base(message) { }
+		internal ModuleLoadException(string message, Exception innerException) : base(message, innerException) { }
+	}
+
+	internal class ModuleLoadExceptionHandlerException : ModuleLoadException
+	{
+		internal Exception NestedException { get; }
+
+		internal ModuleLoadExceptionHandlerException(string message, Exception innerException, Exception nestedException) : base(message, innerException)
+		{
+			NestedException = nestedException;
+		}
+	}
+
+	// An allocation whose byte size would overflow.
+	internal static void su()
+	{
+		throw new OverflowException("The requested array is too large.");
+	}
+
+	internal unsafe static void* wx(ulong size)
+	{
+		return AllocateBlock(size);
+	}
+
+	internal unsafe static cc* ut(cm* a) => AllocateNodeArray(a, 1);
+
+	internal unsafe static ce* uu(cn* a) => AllocateValueArray(a, 1);
+
+	internal unsafe static ci* uw(cp* a) => AllocateMapNodes(a, 1);
+
+	// Each storage holds its block in the first field: it is freed and the field cleared.
+	internal unsafe static void vx(cw* a) => FreeFirstField(a);
+
+	internal unsafe static void vy(cy* a) => FreeFirstField(a);
+
+	internal unsafe static void vz(da* a) => FreeFirstField(a);
+
+	internal unsafe static void wa(dd* a) => FreeFirstField(a);
+
+	internal unsafe static void xs(eb* a) => FreeFirstField(a);
+
+	internal unsafe static void yo(ei* a) => FreeFirstField(a);
+
+	internal unsafe static void acv(gm* a) => FreeFirstField(a);
+
+	internal unsafe static void acw(go* a) => FreeFirstField(a);
+
+	internal unsafe static void acx(gq* a) => FreeFirstField(a);
+
+	internal unsafe static void abl(fv* a, ge* allocator) => FreeFirstField(a);
+
+	internal unsafe static void abo(fx* a, gf* allocator) => FreeFirstField(a);
+
+	internal unsafe static void abs(fz* a, gg* allocator) => FreeFirstField(a);
+
+	internal unsafe static void aax(fn* a) => *(long*)a = 0L;
+
+	internal unsafe static void aay(fq* a) => *(long*)a = 0L;
+
+	// No iterator is ever registered with a proxy, so none has to be orphaned.
+	internal unsafe static void zc(eq* a)
+	{
+	}
+
+	// The 24-byte block of a buffer holds no owned nodes of its own; it is cleared before the
+	// caller frees it.
+	internal unsafe static void yk(ee* a, nint block)
+	{
+		if (block != 0)
+			ZeroMemory((void*)block, 24);
+	}
+
+	private unsafe static void FreeFirstField(void* a)
+	{
+		var block = (void*)(nint)(*(long*)a);
+		if (block != null)
+			delete(block);
+		*(long*)a = 0L;
+	}
+
+	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl)]
+	internal unsafe static extern sbyte* print(cJSON* item, int depth, int format);
+
+	internal static void aeo()
+	{
+		__scrt_current_native_startup_state = __scrt_native_startup_state.__scrt_native_startup_initialized;
+	}
+
+	internal unsafe static void afc(LanguageSupport* a)
+	{
+		InitLanguageSupport(a);
+		RegisterUnloadEvents(a);
+	}
+
+	internal static void aff()
+	{
+		_exit_callback();
+	}
+
+	internal unsafe static void afs(object value)
+	{
+		ManagedHandle = (void*)GCHandle.ToIntPtr(GCHandle.Alloc(value));
+	}
+
+	internal unsafe static object aft()
+	{
+		return ManagedHandle == null ? null : GCHandle.FromIntPtr(new IntPtr(ManagedHandle)).Target;
+	}
+
+	internal unsafe static void afu()
+	{
+		if (ManagedHandle != null)
+			GCHandle.FromIntPtr(new IntPtr(ManagedHandle)).Free();
+		ManagedHandle = null;
+	}
+
+	internal static bool aek() => StartupComplete;
+
+	internal static bool ael() => ExitHandlerCount != 0;
+
+	internal unsafe static void _app_exit_callback()
+	{
+		RunExitList(ref __onexitbegin_app_domain, ref __onexitend_app_domain);
+	}
+
+	internal unsafe static void _exit_callback()
+	{
+		RunExitList(ref __onexitbegin_m, ref __onexitend_m);
+	}
+
+	// Runs the registered functions last first, then frees the encoded list.
+	private unsafe static void RunExitList(ref delegate*<void>* begin, ref delegate*<void>* end)
+	{
+		if (begin == null)
+			return;
+		var first = (delegate*<void>*)DecodePointer(begin);
+		for (var p = end; p > begin; )
+		{
+			--p;
+			(*(first + (p - begin)))();
+		}
+		Marshal.FreeHGlobal((IntPtr)first);
+		begin = end = null;
+	}
+
+	// The node stack of the instance tree that the exporter fills.
+	internal unsafe static InstanceTreeNode** PeekNodeStack(NodeStackHandle* stack)
+	{
+		throw new NotImplementedException();
+	}
+
+	internal unsafe static void PopNodeStack(NodeStackHandle* stack)
+	{
+		throw new NotImplementedException();
+	}
+}
