@@ -1,0 +1,211 @@
+// Stand-in for the CAD host API (parameters and built-in ids): plain data, not the host.
+// The numeric values of the enums are this stand-in's own.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace Autodesk.Revit.DB
+{
+    public enum BuiltInParameter
+    {
+        INVALID = -1,
+        ELEM_FAMILY_PARAM = -1000001,
+        ELEM_TYPE_PARAM = -1000002,
+        ELEM_FAMILY_AND_TYPE_PARAM = -1000003,
+        ELEM_CATEGORY_PARAM = -1000004,
+        ALL_MODEL_TYPE_NAME = -1000005,
+        ALL_MODEL_FAMILY_NAME = -1000006,
+        ALL_MODEL_MARK = -1000007,
+        ALL_MODEL_TYPE_COMMENTS = -1000008,
+        ALL_MODEL_INSTANCE_COMMENTS = -1000009,
+        SYMBOL_NAME_PARAM = -1000010,
+        IFC_GUID = -1000011,
+        LEVEL_PARAM = -1000012,
+        PHASE_CREATED = -1000013,
+        PHASE_DEMOLISHED = -1000014,
+        VIEW_PHASE = -1000015,
+        ROOM_PHASE = -1000016,
+        ROOM_NAME = -1000017,
+        ROOM_NUMBER = -1000018
+    }
+
+    public enum BuiltInCategory
+    {
+        INVALID = -1,
+        OST_Walls = -2000001,
+        OST_Doors = -2000002,
+        OST_Windows = -2000003,
+        OST_Floors = -2000004,
+        OST_Roofs = -2000005,
+        OST_Ceilings = -2000006,
+        OST_Columns = -2000007,
+        OST_StructuralColumns = -2000008,
+        OST_StructuralFraming = -2000009,
+        OST_Stairs = -2000010,
+        OST_Furniture = -2000011,
+        OST_GenericModel = -2000012,
+        OST_Lines = -2000013,
+        OST_Rooms = -2000014,
+        OST_MEPSpaces = -2000015,
+        OST_Rebar = -2000016,
+        OST_Levels = -2000017,
+        OST_Views = -2000018,
+        OST_Materials = -2000019,
+        OST_RvtLinks = -2000020
+    }
+
+    public enum StorageType
+    {
+        None,
+        Integer,
+        Double,
+        String,
+        ElementId
+    }
+
+    public abstract class Definition
+    {
+        private readonly ForgeTypeId m_groupTypeId;
+
+        protected Definition(string name, ForgeTypeId groupTypeId)
+        {
+            Name = name;
+            m_groupTypeId = groupTypeId ?? new ForgeTypeId();
+        }
+
+        public string Name { get; }
+
+        public ForgeTypeId GetGroupTypeId() => m_groupTypeId;
+    }
+
+    // Id is the built-in parameter for built-in definitions, else a stable number from the name.
+    public class InternalDefinition : Definition
+    {
+        public InternalDefinition(string name, BuiltInParameter builtInParameter = BuiltInParameter.INVALID, ForgeTypeId groupTypeId = null)
+            : base(name, groupTypeId)
+        {
+            BuiltInParameter = builtInParameter;
+        }
+
+        public BuiltInParameter BuiltInParameter { get; }
+
+        public ElementId Id
+        {
+            get
+            {
+                if (BuiltInParameter != BuiltInParameter.INVALID)
+                    return new ElementId(BuiltInParameter);
+                uint hash = 2166136261;
+                foreach (char c in Name)
+                    hash = (hash ^ c) * 16777619;
+                return new ElementId((long)(hash & 0x7fffffff));
+            }
+        }
+    }
+
+    // The storage type follows the value: string, int or bool, double, ElementId; null is None.
+    public class Parameter : IDisposable
+    {
+        private readonly object m_value;
+
+        public Parameter(Definition definition, object value, bool isReadOnly = false)
+        {
+            Definition = definition;
+            IsReadOnly = isReadOnly;
+            switch (value)
+            {
+                case null:
+                    StorageType = StorageType.None;
+                    break;
+                case string s:
+                    StorageType = StorageType.String;
+                    m_value = s;
+                    break;
+                case int i:
+                    StorageType = StorageType.Integer;
+                    m_value = i;
+                    break;
+                case bool b:
+                    StorageType = StorageType.Integer;
+                    m_value = b ? 1 : 0;
+                    break;
+                case double d:
+                    StorageType = StorageType.Double;
+                    m_value = d;
+                    break;
+                case ElementId id:
+                    StorageType = StorageType.ElementId;
+                    m_value = id;
+                    break;
+                default:
+                    throw new Autodesk.Revit.Exceptions.ArgumentException("Unsupported parameter value type " + value.GetType().Name + ".");
+            }
+        }
+
+        public Parameter(string name, object value, bool isReadOnly = false)
+            : this(new InternalDefinition(name), value, isReadOnly)
+        {
+        }
+
+        public Parameter(BuiltInParameter parameterId, object value, bool isReadOnly = false)
+            : this(new InternalDefinition(parameterId.ToString(), parameterId), value, isReadOnly)
+        {
+        }
+
+        public Definition Definition { get; }
+        public StorageType StorageType { get; }
+        public bool IsReadOnly { get; }
+        public bool HasValue => m_value != null;
+        public Element Element { get; internal set; }
+        public ElementId Id => (Definition as InternalDefinition)?.Id ?? ElementId.InvalidElementId;
+
+        // When set, AsValueString returns this instead of the derived display string.
+        public string ValueString { get; set; }
+
+        public string AsString() => m_value as string;
+        public int AsInteger() => m_value is int i ? i : 0;
+        public double AsDouble() => m_value is double d ? d : 0.0;
+        public ElementId AsElementId() => m_value as ElementId ?? ElementId.InvalidElementId;
+
+        // An element id shows as the name of the element it refers to.
+        public string AsValueString()
+        {
+            if (ValueString != null)
+                return ValueString;
+            switch (StorageType)
+            {
+                case StorageType.String:
+                    return AsString();
+                case StorageType.Integer:
+                    return AsInteger().ToString(CultureInfo.InvariantCulture);
+                case StorageType.Double:
+                    return AsDouble().ToString(CultureInfo.InvariantCulture);
+                case StorageType.ElementId:
+                    return Element?.Document?.GetElement(AsElementId())?.Name;
+                default:
+                    return null;
+            }
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class ParameterSet : IEnumerable<Parameter>
+    {
+        private readonly List<Parameter> m_parameters;
+
+        internal ParameterSet(IEnumerable<Parameter> parameters)
+        {
+            m_parameters = new List<Parameter>(parameters);
+        }
+
+        public int Size => m_parameters.Count;
+        public bool IsEmpty => m_parameters.Count == 0;
+
+        public IEnumerator<Parameter> GetEnumerator() => m_parameters.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+}
