@@ -1,4 +1,4 @@
-// Stand-in for the CAD host API (rooms, spaces, reinforcement): plain data, not the host.
+// Stand-in for the CAD host API (rooms, spaces, reinforcement): plain data and real maths, not the host.
 using System.Collections.Generic;
 
 namespace Autodesk.Revit.DB.Architecture

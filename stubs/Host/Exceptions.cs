@@ -1,4 +1,4 @@
-// Stand-in for the CAD host API (exceptions): plain data, not the host.
+// Stand-in for the CAD host API (exceptions): plain data and real maths, not the host.
 namespace Autodesk.Revit.Exceptions
 {
     public class InvalidOperationException : System.InvalidOperationException

@@ -1,5 +1,5 @@
-// Stand-in for the CAD host API (custom export): plain data, not the host. The exporter
-// replays the render nodes that the model builder put on each element.
+// Stand-in for the CAD host API (custom export): plain data and real maths, not the host.
+// The exporter replays the render nodes that the model builder put on each element.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Stand-in for the CAD host API (element filtering): plain data, not the host.
+// Stand-in for the CAD host API (element filtering): plain data and real maths, not the host.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -44,7 +44,6 @@ namespace Autodesk.Revit.DB
         public XYZ Subtract(XYZ source) => new XYZ(X - source.X, Y - source.Y, Z - source.Z);
         public XYZ Multiply(double value) => new XYZ(X * value, Y * value, Z * value);
         public XYZ Divide(double value) => new XYZ(X / value, Y / value, Z / value);
-        public XYZ Negate() => new XYZ(-X, -Y, -Z);
         public double DotProduct(XYZ source) => X * source.X + Y * source.Y + Z * source.Z;
         public XYZ CrossProduct(XYZ source) => new XYZ(Y * source.Z - Z * source.Y, Z * source.X - X * source.Z, X * source.Y - Y * source.X);
         public double GetLength() => Math.Sqrt(X * X + Y * Y + Z * Z);
@@ -65,7 +64,7 @@ namespace Autodesk.Revit.DB
 
         public static XYZ operator +(XYZ left, XYZ right) => left.Add(right);
         public static XYZ operator -(XYZ left, XYZ right) => left.Subtract(right);
-        public static XYZ operator -(XYZ source) => source.Negate();
+        public static XYZ operator -(XYZ source) => new XYZ(-source.X, -source.Y, -source.Z);
         public static XYZ operator *(XYZ left, double value) => left.Multiply(value);
         public static XYZ operator *(double value, XYZ right) => right.Multiply(value);
         public static XYZ operator /(XYZ left, double value) => left.Divide(value);
@@ -87,8 +86,6 @@ namespace Autodesk.Revit.DB
 
         public double U { get; }
         public double V { get; }
-
-        public override string ToString() => FormattableString.Invariant($"({U}, {V})");
     }
 
     public class Transform : IDisposable
@@ -125,8 +122,6 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        public double Determinant => BasisX.DotProduct(BasisY.CrossProduct(BasisZ));
-
         public static Transform CreateTranslation(XYZ vector)
         {
             return new Transform { Origin = vector };
@@ -142,7 +137,7 @@ namespace Autodesk.Revit.DB
         {
             get
             {
-                double det = Determinant;
+                double det = BasisX.DotProduct(BasisY.CrossProduct(BasisZ));
                 if (Math.Abs(det) < 1e-12)
                     throw new Autodesk.Revit.Exceptions.InvalidOperationException("The transform is not invertible.");
 
@@ -255,7 +250,7 @@ namespace Autodesk.Revit.DB
 
         public bool IsBound { get; private set; } = true;
         public virtual bool IsCyclic => false;
-        public virtual double Period => throw new Autodesk.Revit.Exceptions.InvalidOperationException("The curve is not cyclic.");
+        protected virtual double Period => throw new Autodesk.Revit.Exceptions.InvalidOperationException("The curve is not cyclic.");
         public abstract double Length { get; }
 
         public double GetEndParameter(int index)
@@ -338,9 +333,8 @@ namespace Autodesk.Revit.DB
         public double Radius { get; }
         public XYZ XDirection { get; }
         public XYZ YDirection { get; }
-        public XYZ Normal => XDirection.CrossProduct(YDirection);
         public override bool IsCyclic => true;
-        public override double Period => 2 * Math.PI;
+        protected override double Period => 2 * Math.PI;
         public override double Length => Radius * (IsBound ? m_end - m_start : Period);
 
         public static Arc Create(XYZ center, double radius, double startAngle, double endAngle, XYZ xAxis, XYZ yAxis)
@@ -373,9 +367,8 @@ namespace Autodesk.Revit.DB
         public double RadiusY { get; }
         public XYZ XDirection { get; }
         public XYZ YDirection { get; }
-        public XYZ Normal => XDirection.CrossProduct(YDirection);
         public override bool IsCyclic => true;
-        public override double Period => 2 * Math.PI;
+        protected override double Period => 2 * Math.PI;
 
         // Summed chords of 1000 segments; close enough for a stand-in.
         public override double Length
@@ -421,10 +414,9 @@ namespace Autodesk.Revit.DB
         internal IList<TriangulatedShellComponent> Shells => m_shells;
     }
 
+    // Tessellation returns the triangles the solid was built with, whatever the controls.
     public class SolidOrShellTessellationControls
     {
-        public double Accuracy { get; set; }
-        public double LevelOfDetail { get; set; } = -1;
     }
 
     public static class SolidUtils

@@ -1,4 +1,4 @@
-// Stand-in for the CAD host API (parameters and built-in ids): plain data, not the host.
+// Stand-in for the CAD host API (parameters and built-in ids): plain data and real maths, not the host.
 // The numeric values of the enums are this stand-in's own.
 using System;
 using System.Collections;

@@ -1,4 +1,4 @@
-// Stand-in for the CAD host API (views and graphic overrides): plain data, not the host.
+// Stand-in for the CAD host API (views and graphic overrides): plain data and real maths, not the host.
 using System.Collections.Generic;
 
 namespace Autodesk.Revit.DB
