@@ -83,6 +83,7 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal static extern void _invalid_parameter_noinfo_noreturn();
 
+	[DllImport("lmvnative")]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern void ReleaseValue(Value* p0);
@@ -91,11 +92,13 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern void ResetValue(Value* p0);
 
+	[DllImport("lmvnative")]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern void SetValueString
 		(Value* p0, sbyte* p1, [MarshalAs(UnmanagedType.U1)] bool p2);
 
+	[DllImport("lmvnative")]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern void SetValueBuffer
@@ -212,6 +215,7 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern sbyte* GetStringLength(core.@string.UTF8String* p0);
 
+	[DllImport("lmvnative")]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern PropertyDatabase* CreatePropertyDatabase(PropertyDatabase* p0);
@@ -263,6 +267,7 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern void DestroyReferenceMap(ExternalReferenceMap* p0);
 
+	[DllImport("lmvnative")]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern PropertyTable* CreatePropertyTable(PropertyTable* p0);
@@ -272,6 +277,7 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern void DestroyPropertyTable(PropertyTable* p0);
 
+	[DllImport("lmvnative")]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -291,6 +297,7 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern long GetAttributeCount(PropertyTable* p0, AttributeDef* p1);
 
+	[DllImport("lmvnative")]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern long SetTableValue(PropertyTable* p0, Value* p1, long p2);
@@ -299,10 +306,12 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern long SetTableValueAt(PropertyTable* p0, Value* p1, long p2);
 
+	[DllImport("lmvnative")]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern long AppendTableValue(PropertyTable* p0, Value* p1, long p2);
 
+	[DllImport("lmvnative")]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern long GetTableValue(PropertyTable* p0, Value* p1);
@@ -315,10 +324,12 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern long FillTableRange(PropertyTable* p0, long p1, long p2, Value* p3);
 
+	[DllImport("lmvnative")]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern void SetTableString(PropertyTable* p0, long p1, sbyte* p2, sbyte* p3);
 
+	[DllImport("lmvnative")]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern long FindTableString(PropertyTable* p0, long p1, sbyte* p2);

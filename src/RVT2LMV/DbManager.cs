@@ -339,12 +339,8 @@ namespace RVT2LMV
             if (elem == null)
                 return string.Empty;
 
-            var elemUniqueId = elem.UniqueId;
-            // With a link instance set, the plain UniqueId is used while it is still free;
-            // otherwise the id comes from DbEntityIdGenerator.
-            if (m_RevitLinkInstance != null && !IsPropertiesAlreadyAdded(elemUniqueId))
-                return elemUniqueId;
-
+            // With a link instance set the key goes through it, as the geometry export looks
+            // linked elements up.
             return DbEntityIdGenerator.GenerateDbEntityId(m_RevitLinkInstance, elem);
         }
 
