@@ -103,8 +103,7 @@ namespace RVT2LMV
                 var name = elem.Name;
                 var category = elem.Category?.Name;
                 var typeElem = elem as ElementType;
-                var typeId = elem.GetTypeId();
-                Element instanceType = typeElem == null ? doc.GetElement(typeId) : null;
+                Element instanceType = typeElem == null ? doc.GetElement(elem.GetTypeId()) : null;
                 var famName = string.Empty;
                 var typeName = string.Empty;
                 var familyType = typeElem ?? instanceType as ElementType;
@@ -166,7 +165,7 @@ namespace RVT2LMV
                 if (flags != 0)
                     m_elementFlagMap[entId] = flags;
 
-                // The type is written first when the walk has not reached it yet.
+                // The type is written here when the walk has not reached it yet.
                 if (instanceType != null)
                 {
                     var typeKey = GetElementUniqueId(instanceType);

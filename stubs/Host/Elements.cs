@@ -192,6 +192,7 @@ namespace Autodesk.Revit.DB
     public class Element : IDisposable
     {
         private readonly List<Parameter> m_parameters = new List<Parameter>();
+        private readonly List<Parameter> m_hiddenParameters = new List<Parameter>();
         private BoundingBoxXYZ m_boundingBox;
         private ElementId m_typeId = ElementId.InvalidElementId;
 
@@ -213,11 +214,19 @@ namespace Autodesk.Revit.DB
             return parameter;
         }
 
+        // A built-in parameter that get_Parameter reaches but Parameters does not list.
+        public Parameter AddHiddenParameter(Parameter parameter)
+        {
+            parameter.Element = this;
+            m_hiddenParameters.Add(parameter);
+            return parameter;
+        }
+
         public Parameter get_Parameter(BuiltInParameter parameterId)
         {
             if (parameterId == BuiltInParameter.INVALID)
                 return null;
-            return m_parameters.FirstOrDefault(p => (p.Definition as InternalDefinition)?.BuiltInParameter == parameterId);
+            return m_parameters.Concat(m_hiddenParameters).FirstOrDefault(p => (p.Definition as InternalDefinition)?.BuiltInParameter == parameterId);
         }
 
         public Parameter LookupParameter(string name) => m_parameters.FirstOrDefault(p => p.Definition.Name == name);

@@ -208,4 +208,29 @@ namespace Autodesk.Revit.DB
         public IEnumerator<Parameter> GetEnumerator() => m_parameters.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
+
+    public static class LabelUtils
+    {
+        // The label of a parameter group from its type id, e.g. "autodesk.parameter.group:identityData-1.0.0"
+        // gives "Identity Data"; the empty id is the group "Other".
+        public static string GetLabelForGroup(ForgeTypeId groupTypeId)
+        {
+            string id = groupTypeId?.TypeId ?? string.Empty;
+            id = id.Substring(id.IndexOf(':') + 1);
+            int version = id.IndexOf('-');
+            if (version >= 0)
+                id = id.Substring(0, version);
+            if (id.Length == 0)
+                return "Other";
+            var label = new System.Text.StringBuilder();
+            foreach (char c in id)
+            {
+                if (label.Length == 0)
+                    label.Append(char.ToUpperInvariant(c));
+                else
+                    label.Append(char.IsUpper(c) ? " " + c : c.ToString());
+            }
+            return label.ToString();
+        }
+    }
 }

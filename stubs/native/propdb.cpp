@@ -100,7 +100,7 @@ namespace
                 offs += "," + std::to_string(count);
             for (const auto& p : db.pairs[e])
             {
-                avs += (count ? "," : "") + std::to_string(p.first) + "," + std::to_string(p.second) + "\n";
+                avs += (count ? ",\n" : "") + std::to_string(p.first) + "," + std::to_string(p.second);
                 count += 2;
             }
         }
