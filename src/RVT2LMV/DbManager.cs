@@ -339,8 +339,12 @@ namespace RVT2LMV
             if (elem == null)
                 return string.Empty;
 
-            // With a link instance set the key goes through it, as the geometry export looks
-            // linked elements up.
+            var elemUniqueId = elem.UniqueId;
+            // Without a link instance the plain UniqueId is used while it is still free;
+            // otherwise the id comes from DbEntityIdGenerator.
+            if (m_RevitLinkInstance == null && !IsPropertiesAlreadyAdded(elemUniqueId))
+                return elemUniqueId;
+
             return DbEntityIdGenerator.GenerateDbEntityId(m_RevitLinkInstance, elem);
         }
 
