@@ -183,14 +183,38 @@ internal partial class Module1
 		begin = end = null;
 	}
 
-	// The node stack of the instance tree that the exporter fills.
+	// The node stack of the instance tree that the exporter fills: the stack's block holds the top
+	// cell, each cell (16 bytes) the pushed node and the cell below. The stack owns the nodes pushed
+	// on it: a pop frees the top cell and its node's 8-byte block.
+	internal unsafe static void PushNodeStack(NodeStackHandle* stack, InstanceTreeNode* node)
+	{
+		var cell = (long*)AllocateBlock(16);
+		cell[0] = (long)node;
+		cell[1] = *(long*)stack;
+		*(long*)stack = (long)cell;
+	}
+
+	// The slot of the top node; null when the stack is empty.
 	internal unsafe static InstanceTreeNode** PeekNodeStack(NodeStackHandle* stack)
 	{
-		throw new NotImplementedException();
+		return (InstanceTreeNode**)(nint)(*(long*)stack);
 	}
 
 	internal unsafe static void PopNodeStack(NodeStackHandle* stack)
 	{
-		throw new NotImplementedException();
+		var cell = (long*)(nint)(*(long*)stack);
+		if (cell == null)
+			throw new InvalidOperationException("The node stack is empty.");
+		*(long*)stack = cell[1];
+		if (cell[0] != 0)
+			delete((void*)(nint)cell[0], 8);
+		delete(cell, 16);
+	}
+
+	// Pops what is left, so that only the stack's own block remains to be freed.
+	internal unsafe static void ClearNodeStack(NodeStackHandle* stack)
+	{
+		while (*(long*)stack != 0)
+			PopNodeStack(stack);
 	}
 }

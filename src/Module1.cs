@@ -1574,9 +1574,9 @@ internal partial class Module1
 		// box on its own axis. For example, the Min face on X gets (-1,0,0) and the Max face gets
 		// (1,0,0).
 		normal = normal.Multiply((idx != 0) ? 1.0 : (-1.0));
-		// The origin and normal are both mapped through the inverse of the box transform, so they
-		// stay in the same frame as each other.
-		var transform = bbox.Transform.Inverse;
+		// The origin and normal are both mapped through the box transform into model coordinates,
+		// as GetBoxCenter maps the center, so they stay in the same frame as each other.
+		var transform = bbox.Transform;
 		origin = transform.OfPoint(origin);
 		normal = transform.OfVector(normal);
 		return Plane.CreateByNormalAndOrigin(normal, origin);

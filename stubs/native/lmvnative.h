@@ -17,9 +17,13 @@ std::string lmv_json_string(const std::string& text);
 // Writes text to a file, replacing it; false when the file cannot be written.
 bool lmv_write_file(const std::string& path, const std::string& text);
 
+// The geometry, instance tree, camera and metadata streams of a package (package.cpp).
+struct PackageStreams;
+
 // The package that OpenPackage opens in a folder.
 struct PackageState
 {
     std::string dir;                     // the package folder
     std::vector<std::string> materials;  // one JSON object a material, written to materials.json
+    PackageStreams* streams = nullptr;   // created by OpenPackage, written and freed by ClosePackage
 };
