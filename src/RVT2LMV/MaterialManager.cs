@@ -56,7 +56,7 @@ namespace RVT2LMV
         /// </summary>
         public void Initialize(Document dbdoc, View view)
         {
-            ExtractorToolkitInterop.Color white = new ExtractorToolkitInterop.Color(0.0f, 1.0f,0.0f,1.0f);
+            ExtractorToolkitInterop.Color white = new ExtractorToolkitInterop.Color(1.0f, 1.0f,1.0f,1.0f);
             AddSimpleMaterial(ElementId.InvalidElementId, white);
             m_indexForDefaultLineMaterial = m_currentIndex;
             ExtractorToolkitInterop.Color grey = new ExtractorToolkitInterop.Color(0.4f, 0.4f, 0.4f, 1.0f);

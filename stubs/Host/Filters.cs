@@ -18,6 +18,8 @@ namespace Autodesk.Revit.DB
 
         public bool PassesElement(Element element) => m_predicate(element);
 
+        public bool PassesFilter(Element element) => m_predicate(element);
+
         public void Dispose()
         {
         }
