@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text;
 using Autodesk.ExtractorUtility.Log;
 using Autodesk.Revit.DB;
@@ -60,7 +61,12 @@ namespace RVT2LMV
 
             m_buildingshell = buildingshell ?? new List<string>();
             m_isMasterView = viewInformation != null && viewInformation.IsMasterView;
-            m_viewId = (std.ViewIdHandle*)NewUtf8String(m_view.UniqueId);
+            // The view id handle holds the view's UniqueId as a NUL-terminated UTF-8 string.
+            byte[] viewUniqueId = Utf8(m_view.UniqueId);
+            var chars = (byte*)Module1.AllocateBlock((ulong)viewUniqueId.Length);
+            Marshal.Copy(viewUniqueId, 0, (IntPtr)chars, viewUniqueId.Length);
+            m_viewId = (std.ViewIdHandle*)Module1.AllocateBlock(HandleSize);
+            *(byte**)m_viewId = chars;
 
             m_isSectionBoxEnabled = m_view.IsSectionBoxActive;
             if (m_isSectionBoxEnabled)
@@ -80,6 +86,9 @@ namespace RVT2LMV
 
             using (CustomExporter exporter = new CustomExporter(doc, this))
             {
+                // Curves are drawn too; an element that fails is reported and the export goes on.
+                exporter.IncludeGeometricObjects = true;
+                exporter.ShouldStopOnError = false;
                 exporter.Export(m_view);
             }
 
@@ -123,7 +132,8 @@ namespace RVT2LMV
 
             if (m_viewId != null)
             {
-                FreeUtf8String((UTF8String*)m_viewId);
+                Module1.delete(*(void**)m_viewId);
+                Module1.delete(m_viewId, HandleSize);
                 m_viewId = null;
             }
         }

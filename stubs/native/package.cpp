@@ -230,19 +230,6 @@ namespace
     }
 }
 
-// --- strings ---------------------------------------------------------------------------------
-
-LMV_EXPORT void* AssignUtf8FromChars(void* str, const char* chars)
-{
-    *state_or_create<std::string>(str) = chars ? chars : "";
-    return str;
-}
-
-LMV_EXPORT void ReleaseUtf8String(void* str)
-{
-    release<std::string>(str);
-}
-
 // --- package ---------------------------------------------------------------------------------
 
 // Opens the package in the folder that path names, creating the folder; null when it cannot.
