@@ -456,7 +456,9 @@ namespace RVT2LMV
             if (IsEdgeThroughFace(boundingBox, m_sectionBox) || IsEdgeThroughFace(m_sectionBox, boundingBox))
                 return true;
 
-            return IsPointInBox(boundingBox, Module1.GetBoxCenter(m_sectionBox));
+            // No boundary crosses the other: the boxes are apart or one holds the other, and the
+            // element's box holds the section box when it holds one of its corners.
+            return IsPointInBox(boundingBox, m_sectionBox.Transform.OfPoint(m_sectionBox.get_Bounds(0)));
         }
 
         /// <summary>
