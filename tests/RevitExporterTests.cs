@@ -116,6 +116,10 @@ namespace RVT2LMV.Tests
             Arc arcCurve = Arc.Create(P(0, 0, 0), 10, 0, Math.PI / 2, XYZ.BasisX, XYZ.BasisY);
             var arc = Add(doc, new Element { Name = "Arc" }, new CurveNode(arcCurve));
 
+            var linked = new Document("/models/site.rvt");
+            var linkedWall = Add(linked, new Wall { Name = "Fence" }, Triangle(1));
+            var link = Add(doc, new RevitLinkInstance(linked, Transform.CreateTranslation(P(0, 0, 50))) { Name = "Site" });
+
             var shell = new TriangulatedShellComponent(new[] { P(0, 0, 0), P(5, 0, 0), P(0, 5, 0), P(0, 0, 3) },
                 new[] { new TriangleInShellComponent(0, 2, 1), new TriangleInShellComponent(0, 1, 3), new TriangleInShellComponent(1, 2, 3), new TriangleInShellComponent(2, 0, 3) });
             var room = doc.AddElement(new Room { Name = "Office", Solid = new Solid(new[] { shell }) });
@@ -132,11 +136,15 @@ namespace RVT2LMV.Tests
             {
                 foreach (Element e in new Element[] { wall, chair1, chair2, line, arc, room })
                     ids[e] = db.FindEntityId(e.UniqueId);
+                ids[linkedWall] = db.FindEntityId(DbEntityIdGenerator.GenerateDbEntityId(link, linkedWall));
             });
 
             // Each element's node carries its database id; the view's node holds them, rooms lie beside it.
             XElement viewNode = package.Nodes.Single(n => (string)n.Element("name") == "{3D}");
-            Assert.Equal(5, Package.Children(viewNode).Count());
+            Assert.Equal(6, Package.Children(viewNode).Count());
+            XElement linkNode = package.Node(link);
+            Assert.Equal(new double[] { 1, 0, 0, 0, 1, 0, 0, 0, 1, 0, 0, 50 }, Package.Numbers(linkNode.Element("transform")));
+            Assert.Same(package.Node(linkedWall), Package.Children(linkNode).Single());
             foreach (KeyValuePair<Element, long> pair in ids)
             {
                 Assert.True(pair.Value > 0);
@@ -178,14 +186,15 @@ namespace RVT2LMV.Tests
             Assert.Equal(new double[] { 0, 2, 1, 0, 1, 3, 1, 2, 3, 2, 0, 3 }, Package.Numbers(package.Geometry[Package.GeometryOf(roomNode).Single()].Element("triangles")));
             Assert.DoesNotContain(package.Nodes, n => ((string)n.Element("name")).StartsWith("Store"));
 
-            // The camera looks from the eye along the forward direction; the scene box holds the chairs.
+            // The camera looks from the eye along the forward direction; the scene box holds the chairs,
+            // the arc and the moved link.
             XElement camera = package.Cameras.Elements().Single();
             Assert.Equal("perspective", (string)camera.Element("projection"));
             Assert.Equal(new double[] { 0, -10, 0 }, Package.Numbers(camera.Element("position")));
             Assert.Equal(new double[] { 0, 0, 0 }, Package.Numbers(camera.Element("target")));
             Assert.Equal(2 * Math.Atan(0.1), (double)camera.Element("fieldOfView"), 5);
             Assert.Equal("ft", (string)package.Metadata.Element("unit"));
-            Assert.Equal(21.0, Package.Numbers(package.Metadata.Element("sceneBox").Element("max"))[0], 5);
+            Assert.Equal(new double[] { 21, 10, 50 }, Package.Numbers(package.Metadata.Element("sceneBox").Element("max")));
         }
 
         // The building-shell list leaves out what it does not name. Instances crossing a face of a
