@@ -56,6 +56,8 @@ namespace RVT2LMV
         {
             ColorSettings overrideSettings;
             bool isOverridden = m_vgOverridesManager.TryGetOverrideColor(doc, curElemId, out overrideSettings);
+            // The node's transparency runs from 0 to 1, the view's from 0 to 100.
+            byte transparency = (byte)Math.Round(node.Transparency * 100.0);
 
             if (!isOverridden && materialId != ElementId.InvalidElementId)
             {
@@ -64,12 +66,12 @@ namespace RVT2LMV
 
                 Element material = doc.GetElement(materialId);
                 string name = material != null ? material.Name : materialId.IntegerValue.ToString(CultureInfo.InvariantCulture);
-                WriteMaterial(name, "SimpleMaterial", ToLmvColor(node.Color, (byte)Math.Round(node.Transparency * 100.0)), null);
+                WriteMaterial(name, "SimpleMaterial", ToLmvColor(node.Color, transparency), null);
                 m_materialKeys[materialId.IntegerValue] = m_currentIndex;
                 return;
             }
 
-            var settings = new ColorSettings(node.Color, (byte)Math.Round(node.Transparency * 100.0));
+            var settings = new ColorSettings(node.Color, transparency);
             if (isOverridden)
                 settings.Merge(overrideSettings);
 
