@@ -1,16 +1,30 @@
-// Stand-in for the native material writer: the package's material list and the assets (textures)
-// that materials bring into the package.
+// Stand-in for the native material writer: UTF-8 string handles, the package's material list and
+// the assets (textures) that materials bring into the package.
 #include "lmvnative.h"
 #include <filesystem>
 #include <system_error>
 
 namespace fs = std::filesystem;
 
-// A UTF8String block holds a std::string (see AssignUtf8FromChars); a null handle or state reads
-// as the empty string.
+// A UTF8String block holds a std::string; a null handle or state reads as the empty string.
 static std::string utf8_text(void* block)
 {
     return block && lmv_state<std::string>(block) ? *lmv_state<std::string>(block) : std::string();
+}
+
+LMV_EXPORT void* AssignUtf8FromChars(void* block, const char* chars)
+{
+    auto& text = lmv_state<std::string>(block);
+    if (!text)
+        text = new std::string();
+    text->assign(chars ? chars : "");
+    return block;
+}
+
+LMV_EXPORT void ReleaseUtf8String(void* block)
+{
+    delete lmv_state<std::string>(block);
+    lmv_state<std::string>(block) = nullptr;
 }
 
 // The material writer of a package is the package itself: its materials are PackageState::materials.
