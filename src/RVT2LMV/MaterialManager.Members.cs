@@ -12,8 +12,8 @@ namespace RVT2LMV
 {
     public partial class MaterialManager
     {
-        // The asset library whose folder SysTextureMgr looks for versioned textures in; it is the
-        // library SysTextureMgr names in its registry key.
+        // The asset library version that SysTextureMgr's versioned texture path names: the library
+        // of its asset library registry key (ADSKAssetLibrary\2013).
         private const string MaterialLibraryVersion = "2013";
 
         // The number of materials written into the package; the next material takes this index.
