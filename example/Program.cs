@@ -99,7 +99,7 @@ class Program
         var column = linked.AddElement(new FamilyInstance { Name = "Column" });
         column.RenderNodes.Add(Quad(XYZ.Zero, new XYZ(0.4, 0, 0), new XYZ(0.4, 0, 3), new XYZ(0, 0, 3)));
         var linkType = doc.AddElement(new RevitLinkType { Name = "Structure.rvt" });
-        var link = doc.AddElement(new RevitLinkInstance(linked, Transform.CreateTranslation(new XYZ(5, 5, 0))));
+        var link = doc.AddElement(new RevitLinkInstance(linked, Transform.CreateTranslation(new XYZ(5, 5, 0))) { Name = "Structure.rvt" });
         link.ChangeTypeId(linkType.Id);
 
         view = doc.AddElement(new View3D { Name = "{3D}", DetailLevel = ViewDetailLevel.Fine });

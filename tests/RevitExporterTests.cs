@@ -7,6 +7,7 @@ using System.Xml;
 using System.Xml.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
+using Autodesk.Revit.DB.Structure;
 using Utility;
 using Xunit;
 
@@ -231,6 +232,23 @@ namespace RVT2LMV.Tests
             XElement inner = Package.Children(package.Node(nested)).Single();
             Assert.Equal(new double[] { 1, 0, 0, 0, 1, 0, 0, 0, 1, 105, 5, 5 }, Package.Numbers(inner.Element("transform")));
             Assert.Single(Package.GeometryOf(inner));
+        }
+
+        // Rebar drawn solid in a fine view comes out as its centrelines; its meshes are left out.
+        [Fact]
+        public void SolidRebarInFineViewIsWrittenAsCenterlines()
+        {
+            var doc = new Document("/models/rebar.rvt");
+            var bar = Add(doc, new Rebar { Name = "Bar" }, Triangle(1));
+            bar.BarPositionCurves.Add(new List<Curve> { Line.CreateBound(P(0, 0, 0), P(5, 0, 0)) });
+            var view = doc.AddElement(new View3D { Name = "Fine", DetailLevel = ViewDetailLevel.Fine });
+            bar.SetSolidInView(view, true);
+
+            Package package = Export(doc, view, new List<string>());
+
+            XElement geometry = package.Geometry[Package.GeometryOf(package.Node(bar)).Single()];
+            Assert.Equal("polyline", (string)geometry.Element("kind"));
+            Assert.Equal(new double[] { 0, 0, 0, 5, 0, 0 }, Package.Numbers(geometry.Element("points")));
         }
     }
 }

@@ -24,7 +24,7 @@ namespace Autodesk.Revit.DB.Structure
     }
 
     // BarPositionCurves holds, per bar position, its centreline curves in model coordinates.
-    public class Rebar : Element
+    public abstract class RebarElement : Element
     {
         private readonly HashSet<ElementId> m_solidViews = new HashSet<ElementId>();
 
@@ -40,7 +40,10 @@ namespace Autodesk.Revit.DB.Structure
             else
                 m_solidViews.Remove(view.Id);
         }
+    }
 
+    public class Rebar : RebarElement
+    {
         public IList<Curve> GetTransformedCenterlineCurves(bool adjustForSelfIntersection, bool suppressHooks, bool suppressBendRadius,
             MultiplanarOption multiplanarOption, int barPositionIndex)
         {
@@ -48,23 +51,8 @@ namespace Autodesk.Revit.DB.Structure
         }
     }
 
-    public class RebarInSystem : Element
+    public class RebarInSystem : RebarElement
     {
-        private readonly HashSet<ElementId> m_solidViews = new HashSet<ElementId>();
-
-        public IList<IList<Curve>> BarPositionCurves { get; } = new List<IList<Curve>>();
-        public int NumberOfBarPositions => BarPositionCurves.Count;
-
-        public bool IsSolidInView(View3D view) => view != null && m_solidViews.Contains(view.Id);
-
-        public void SetSolidInView(View3D view, bool solid)
-        {
-            if (solid)
-                m_solidViews.Add(view.Id);
-            else
-                m_solidViews.Remove(view.Id);
-        }
-
         public IList<Curve> GetTransformedCenterlineCurves(bool adjustForSelfIntersection, bool suppressHooks, bool suppressBendRadius, int barPositionIndex)
         {
             return new List<Curve>(BarPositionCurves[barPositionIndex]);
