@@ -181,9 +181,8 @@ namespace RVT2LMV.Tests
             Assert.Equal(expected.Count, arcPoints.Length);
             Assert.All(expected.Zip(arcPoints, (a, b) => Math.Abs(a - b)), d => Assert.True(d < 1e-5));
 
-            // Only the room of the view's phase, hidden, with its mesh.
+            // Only the room of the view's phase, with its mesh.
             XElement roomNode = package.Node(room);
-            Assert.Equal("false", roomNode.Element("visible").Value);
             Assert.Equal(new double[] { 0, 2, 1, 0, 1, 3, 1, 2, 3, 2, 0, 3 }, Package.Numbers(package.Geometry[Package.GeometryOf(roomNode).Single()].Element("triangles")));
             Assert.DoesNotContain(package.Nodes, n => ((string)n.Element("name")).StartsWith("Store"));
 

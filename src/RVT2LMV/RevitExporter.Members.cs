@@ -186,12 +186,7 @@ namespace RVT2LMV
                 }
 
                 if (isElement)
-                {
                     LinkGNodeToPropertyDb(elem, node);
-                    // A room or space is a closed volume over what lies inside it: it starts hidden.
-                    if (elem is SpatialElement)
-                        Module1.SetNodeVisible(node, false);
-                }
 
                 WriteInstanceGeometries(node, instance, toModel);
 

@@ -409,12 +409,6 @@ LMV_EXPORT void SetNodeId(void* node, uint64_t id)
         lmv_state<TreeNode>(node)->dbId = id;
 }
 
-LMV_EXPORT void SetNodeVisible(void* node, bool visible)
-{
-    if (node && lmv_state<TreeNode>(node))
-        lmv_state<TreeNode>(node)->visible = visible;
-}
-
 // Copies the affine transform onto the node.
 LMV_EXPORT void* SetNodeTransform(void* node, void* transform)
 {
