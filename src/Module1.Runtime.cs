@@ -1,11 +1,14 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Text;
 using autodesk.cloudplatform.package;
 using e;
 using std;
+using UTF8String = autodesk.cloudplatform.core.@string.UTF8String;
 
 // Module1's runtime helpers that the decompiled file calls but lacks, in their plainest working
-// form. None of them is on a job's path except the node stack and yk (through ReleaseBuffer).
+// form. None of them is on a job's path except the node stack, yk (through ReleaseBuffer) and the
+// text helpers at the end, which the exporter, the materials and the database share.
 internal partial class Module1
 {
 	internal static bool ra;
@@ -216,5 +219,27 @@ internal partial class Module1
 	{
 		while (*(long*)stack != 0)
 			PopNodeStack(stack);
+	}
+
+	// Text for the natives: NUL-terminated UTF-8, and a string handle (an 8-byte block) holding it.
+	internal static byte[] Utf8(string text)
+	{
+		return Encoding.UTF8.GetBytes((text ?? string.Empty) + "\0");
+	}
+
+	internal unsafe static UTF8String* NewUtf8String(string text)
+	{
+		var str = (UTF8String*)AllocateBlock(8);
+		fixed (byte* chars = Utf8(text))
+		{
+			AssignUtf8FromChars(str, (sbyte*)chars);
+		}
+		return str;
+	}
+
+	internal unsafe static void FreeUtf8String(UTF8String* str)
+	{
+		ReleaseUtf8String(str);
+		delete(str, 8);
 	}
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using Autodesk.Revit.DB;
 
 namespace RVT2LMV
@@ -53,7 +52,7 @@ namespace RVT2LMV
 
             m_pDB = Module1.CreatePropertyDatabase((pdb.PropertyDatabase*)Module1.AllocateBlock(8UL));
             m_pTable = Module1.CreatePropertyTable((pdb.PropertyTable*)Module1.AllocateBlock(96UL));
-            fixed (byte* path = Utf8(dbPath))
+            fixed (byte* path = Module1.Utf8(dbPath))
             {
                 if (!Module1.AddTableProperty(m_pTable, m_pDB, (sbyte*)path, true))
                     Log.ErrorFormat("Can't open the property database in {0}.", dbPath);
@@ -84,7 +83,7 @@ namespace RVT2LMV
             if (m_pTable == null || string.IsNullOrEmpty(uniqueId))
                 return 0L;
 
-            fixed (byte* key = Utf8(uniqueId))
+            fixed (byte* key = Module1.Utf8(uniqueId))
             {
                 return Module1.FindTableString(m_pTable, 0L, (sbyte*)key);
             }
@@ -323,11 +322,6 @@ namespace RVT2LMV
             }
         }
 
-        private static byte[] Utf8(string text)
-        {
-            return Encoding.UTF8.GetBytes(text + "\0");
-        }
-
         private static unsafe sdb.Value* NewValue()
         {
             return (sdb.Value*)Module1.AllocateBlock(8UL);
@@ -348,7 +342,7 @@ namespace RVT2LMV
             sdb.Value* value = NewValue();
             try
             {
-                fixed (byte* text = Utf8(key))
+                fixed (byte* text = Module1.Utf8(key))
                 {
                     Module1.SetValueFromString(value, (sbyte*)text);
                 }
@@ -362,8 +356,8 @@ namespace RVT2LMV
 
         private unsafe void SelectAttribute(string category, string name, int flags)
         {
-            fixed (byte* categoryText = Utf8(category))
-            fixed (byte* nameText = Utf8(name))
+            fixed (byte* categoryText = Module1.Utf8(category))
+            fixed (byte* nameText = Module1.Utf8(name))
             {
                 Module1.SetTableString(m_pTable, flags, (sbyte*)categoryText, (sbyte*)nameText);
             }
@@ -377,7 +371,7 @@ namespace RVT2LMV
             sdb.Value* value = NewValue();
             try
             {
-                fixed (byte* bytes = Utf8(text ?? string.Empty))
+                fixed (byte* bytes = Module1.Utf8(text))
                 {
                     Module1.SetValueFromString(value, (sbyte*)bytes);
                 }

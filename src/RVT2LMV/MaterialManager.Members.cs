@@ -2,10 +2,8 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Text;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Visual;
-using Microsoft.Win32;
 using UTF8String = autodesk.cloudplatform.core.@string.UTF8String;
 
 namespace RVT2LMV
@@ -204,7 +202,7 @@ namespace RVT2LMV
             {
                 // A match in the numbered folders comes back relative to the library folder.
                 if (!Path.IsPathRooted(found))
-                    found = SystemTextureFolder() + found;
+                    found = textures.SystemTexturePath + found;
             }
             else if (textures.FileExistsAtAddtionalPath(bitmapPath.Value, ref found))
             {
@@ -219,8 +217,8 @@ namespace RVT2LMV
             string source = found.Replace('\\', Path.DirectorySeparatorChar);
             string uri = "textures/" + Path.GetFileName(source);
             var entry = (autodesk.platform.assets.json.AssetEntry*)Module1.AllocateBlock(8);
-            UTF8String* uriText = NewUtf8(uri);
-            UTF8String* sourceText = NewUtf8(source);
+            UTF8String* uriText = Module1.NewUtf8String(uri);
+            UTF8String* sourceText = Module1.NewUtf8String(source);
             try
             {
                 ulong size = (ulong)new FileInfo(source).Length;
@@ -236,18 +234,8 @@ namespace RVT2LMV
             {
                 Module1.ReleaseAssetEntry(entry);
                 Module1.delete(entry, 8);
-                FreeUtf8(uriText);
-                FreeUtf8(sourceText);
-            }
-        }
-
-        // The texture library folder that SysTextureMgr resolves its numbered folders against.
-        private static string SystemTextureFolder()
-        {
-            string key = (8 == IntPtr.Size ? @"Software\Wow6432Node" : @"Software") + @"\Autodesk\ADSKTextureLibrary\1";
-            using (RegistryKey textureLib = Registry.LocalMachine.OpenSubKey(key))
-            {
-                return textureLib?.GetValue("LibraryPaths") as string;
+                Module1.FreeUtf8String(uriText);
+                Module1.FreeUtf8String(sourceText);
             }
         }
 
@@ -272,8 +260,8 @@ namespace RVT2LMV
 
         private static unsafe bool WriteUtf8(autodesk.cloudplatform.package.MaterialWriterStream* stream, string first, string second, bool isEntry)
         {
-            UTF8String* firstText = NewUtf8(first);
-            UTF8String* secondText = NewUtf8(second);
+            UTF8String* firstText = Module1.NewUtf8String(first);
+            UTF8String* secondText = Module1.NewUtf8String(second);
             try
             {
                 return isEntry
@@ -282,30 +270,14 @@ namespace RVT2LMV
             }
             finally
             {
-                FreeUtf8(firstText);
-                FreeUtf8(secondText);
+                Module1.FreeUtf8String(firstText);
+                Module1.FreeUtf8String(secondText);
             }
         }
 
         private static string Number(float value)
         {
             return value.ToString("R", CultureInfo.InvariantCulture);
-        }
-
-        private static unsafe UTF8String* NewUtf8(string text)
-        {
-            var block = (UTF8String*)Module1.AllocateBlock(8);
-            fixed (byte* chars = Encoding.UTF8.GetBytes(text + "\0"))
-            {
-                Module1.AssignUtf8FromChars(block, (sbyte*)chars);
-            }
-            return block;
-        }
-
-        private static unsafe void FreeUtf8(UTF8String* block)
-        {
-            Module1.ReleaseUtf8String(block);
-            Module1.delete(block, 8);
         }
     }
 }

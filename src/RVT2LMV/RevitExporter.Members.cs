@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Text;
 using Autodesk.ExtractorUtility.Log;
 using Autodesk.Revit.DB;
 using autodesk.cloudplatform.package;
@@ -37,9 +36,9 @@ namespace RVT2LMV
             m_sceneBboxMax = new Float3(float.MinValue, float.MinValue, float.MinValue);
 
             m_package = (Package*)Module1.AllocateBlock(HandleSize);
-            UTF8String* path = NewUtf8String(packagePath);
+            UTF8String* path = Module1.NewUtf8String(packagePath);
             Package* opened = Module1.OpenPackage(m_package, path, null);
-            FreeUtf8String(path);
+            Module1.FreeUtf8String(path);
             if (opened == null)
             {
                 Module1.delete(m_package, HandleSize);
@@ -62,7 +61,7 @@ namespace RVT2LMV
             m_buildingshell = buildingshell ?? new List<string>();
             m_isMasterView = viewInformation != null && viewInformation.IsMasterView;
             // The view id handle holds the view's UniqueId as a NUL-terminated UTF-8 string.
-            byte[] viewUniqueId = Utf8(m_view.UniqueId);
+            byte[] viewUniqueId = Module1.Utf8(m_view.UniqueId);
             var chars = (byte*)Module1.AllocateBlock((ulong)viewUniqueId.Length);
             Marshal.Copy(viewUniqueId, 0, (IntPtr)chars, viewUniqueId.Length);
             m_viewId = (std.ViewIdHandle*)Module1.AllocateBlock(HandleSize);
@@ -288,7 +287,7 @@ namespace RVT2LMV
                     IList<XYZ> points = pair.Value[i];
                     if (points.Count < 2)
                         continue;
-                    fixed (byte* name = Utf8($"{instance.InstanceId}_c{pair.Key}_{i}"))
+                    fixed (byte* name = Module1.Utf8($"{instance.InstanceId}_c{pair.Key}_{i}"))
                     {
                         bool written = Module1.WriteGeometryMesh(writer, (sbyte*)name, pair.Key, (uint)points.Count, false, false, true);
                         foreach (XYZ p in points)
@@ -305,7 +304,7 @@ namespace RVT2LMV
             GeometryWriterStream* writer = Module1.OpenGeometryWriter(m_package);
             bool hasNormals = normals != null && normals.Count == vertices.Count;
             bool hasUvs = uvs != null && uvs.Count == vertices.Count;
-            fixed (byte* pName = Utf8(name))
+            fixed (byte* pName = Module1.Utf8(name))
             {
                 bool written = Module1.WriteGeometryMesh(writer, (sbyte*)pName, material, (uint)vertices.Count, hasNormals, hasUvs, false);
                 foreach (Double3 v in vertices)
@@ -380,15 +379,25 @@ namespace RVT2LMV
         /// </summary>
         private static KeyValuePair<Float3, Float3> TransformBox(KeyValuePair<Float3, Float3> box, Transform transform)
         {
-            var corners = new List<XYZ>();
+            Float3 min = box.Key, max = box.Value;
+            return BoxOf(Corners(new XYZ(min.Get(0), min.Get(1), min.Get(2)), new XYZ(max.Get(0), max.Get(1), max.Get(2)), transform));
+        }
+
+        /// <summary>
+        /// The eight corners of the box from min to max, mapped through the transform; corner i takes
+        /// max on X, Y and Z where bit 0, 1 and 2 of i is set.
+        /// </summary>
+        private static XYZ[] Corners(XYZ min, XYZ max, Transform transform)
+        {
+            var corners = new XYZ[8];
             for (int i = 0; i < 8; i++)
             {
-                corners.Add(transform.OfPoint(new XYZ(
-                    ((i & 1) == 0 ? box.Key : box.Value).Get(0),
-                    ((i & 2) == 0 ? box.Key : box.Value).Get(1),
-                    ((i & 4) == 0 ? box.Key : box.Value).Get(2))));
+                corners[i] = transform.OfPoint(new XYZ(
+                    (i & 1) == 0 ? min.X : max.X,
+                    (i & 2) == 0 ? min.Y : max.Y,
+                    (i & 4) == 0 ? min.Z : max.Z));
             }
-            return BoxOf(corners);
+            return corners;
         }
 
         private unsafe void SetNodeTransform(InstanceTreeNode* node, Transform transform)
@@ -412,31 +421,10 @@ namespace RVT2LMV
 
         private static unsafe bool AddChild(InstanceTreeNode* parent, string name, uint kind, InstanceTreeNode* child)
         {
-            fixed (byte* pName = Utf8(name))
+            fixed (byte* pName = Module1.Utf8(name))
             {
                 return Module1.AddNamedChild(parent, (sbyte*)pName, kind, child);
             }
-        }
-
-        private static byte[] Utf8(string text)
-        {
-            return Encoding.UTF8.GetBytes((text ?? string.Empty) + "\0");
-        }
-
-        private static unsafe UTF8String* NewUtf8String(string text)
-        {
-            var str = (UTF8String*)Module1.AllocateBlock(HandleSize);
-            fixed (byte* chars = Utf8(text))
-            {
-                Module1.AssignUtf8FromChars(str, (sbyte*)chars);
-            }
-            return str;
-        }
-
-        private static unsafe void FreeUtf8String(UTF8String* str)
-        {
-            Module1.ReleaseUtf8String(str);
-            Module1.delete(str, HandleSize);
         }
 
         /// <summary>
@@ -461,16 +449,7 @@ namespace RVT2LMV
         /// </summary>
         private static bool IsEdgeThroughFace(BoundingBoxXYZ edgeBox, BoundingBoxXYZ faceBox)
         {
-            XYZ min = edgeBox.get_Bounds(0);
-            XYZ max = edgeBox.get_Bounds(1);
-            var corners = new XYZ[8];
-            for (int i = 0; i < 8; i++)
-            {
-                corners[i] = edgeBox.Transform.OfPoint(new XYZ(
-                    (i & 1) == 0 ? min.X : max.X,
-                    (i & 2) == 0 ? min.Y : max.Y,
-                    (i & 4) == 0 ? min.Z : max.Z));
-            }
+            XYZ[] corners = Corners(edgeBox.get_Bounds(0), edgeBox.get_Bounds(1), edgeBox.Transform);
 
             for (int dim = 0; dim < 3; dim++)
             {
@@ -581,9 +560,9 @@ namespace RVT2LMV
             }
 
             // Lengths are in the host's internal unit, the foot.
-            UTF8String* unit = NewUtf8String("ft");
+            UTF8String* unit = Module1.NewUtf8String("ft");
             Module1.SetMetadataUnit(metadata, unit);
-            FreeUtf8String(unit);
+            Module1.FreeUtf8String(unit);
         }
 
         public virtual unsafe void Finish()

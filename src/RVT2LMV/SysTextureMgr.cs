@@ -31,6 +31,9 @@ namespace RVT2LMV
       return s_inst;
     }
 
+    // The texture library folder from the registry that short matches are relative to.
+    internal string SystemTexturePath => _systemTexturePath;
+
     [return: MarshalAs(UnmanagedType.U1)]
     public bool IsSystemTextureFile(string strValue, string libVersion, ref string textureFile)
     {

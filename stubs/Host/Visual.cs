@@ -91,28 +91,6 @@ namespace Autodesk.Revit.DB.Visual
         public double Value { get; }
     }
 
-    public class AssetPropertyInteger : AssetProperty
-    {
-        public AssetPropertyInteger(string name, int value)
-            : base(name, AssetPropertyType.Integer)
-        {
-            Value = value;
-        }
-
-        public int Value { get; }
-    }
-
-    public class AssetPropertyBoolean : AssetProperty
-    {
-        public AssetPropertyBoolean(string name, bool value)
-            : base(name, AssetPropertyType.Boolean)
-        {
-            Value = value;
-        }
-
-        public bool Value { get; }
-    }
-
     // Four doubles in [0, 1], e.g. red, green, blue, alpha.
     public class AssetPropertyDoubleArray4d : AssetProperty
     {

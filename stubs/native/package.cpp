@@ -135,6 +135,16 @@ namespace
         return lmv_state<T>(block);
     }
 
+    // Sets the three values of a point, direction or size held in the block.
+    template <typename T, typename V> void* set_three(void* block, V x, V y, V z)
+    {
+        T* state = state_or_create<T>(block);
+        state->v[0] = x;
+        state->v[1] = y;
+        state->v[2] = z;
+        return block;
+    }
+
     template <typename T> void release(void* block)
     {
         if (!block)
@@ -450,11 +460,7 @@ LMV_EXPORT void ReleaseMatrix(void* transform)
 // A float point or direction.
 LMV_EXPORT void* SetPlaneNormal(void* vector, float x, float y, float z)
 {
-    Float3State* v = state_or_create<Float3State>(vector);
-    v->v[0] = x;
-    v->v[1] = y;
-    v->v[2] = z;
-    return vector;
+    return set_three<Float3State>(vector, x, y, z);
 }
 
 LMV_EXPORT void ReleasePlane(void* vector)
@@ -465,11 +471,7 @@ LMV_EXPORT void ReleasePlane(void* vector)
 // A box by its sizes along X, Y and Z.
 LMV_EXPORT void* SetBoxExtents(void* box, float x, float y, float z)
 {
-    Float3State* v = state_or_create<Float3State>(box);
-    v->v[0] = x;
-    v->v[1] = y;
-    v->v[2] = z;
-    return box;
+    return set_three<Float3State>(box, x, y, z);
 }
 
 LMV_EXPORT void ReleaseBox(void* box)
@@ -480,11 +482,7 @@ LMV_EXPORT void ReleaseBox(void* box)
 // A double point.
 LMV_EXPORT void* SetVectorValues(void* vector, double x, double y, double z)
 {
-    Double3State* v = state_or_create<Double3State>(vector);
-    v->v[0] = x;
-    v->v[1] = y;
-    v->v[2] = z;
-    return vector;
+    return set_three<Double3State>(vector, x, y, z);
 }
 
 LMV_EXPORT void ReleaseVector(void* vector)
