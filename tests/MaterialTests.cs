@@ -92,12 +92,14 @@ namespace RVT2LMV.Tests
             var overridden = AddGeometry(doc, BuiltInCategory.OST_Walls, Node(glass), Triangle());
             view.SetElementOverrides(overridden.Id, new OverrideGraphicSettings().SetSurfaceForegroundPatternColor(new Color(255, 255, 0)));
             AddGeometry(doc, BuiltInCategory.OST_Lines, new CurveNode(styled), new CurveNode(Line.CreateBound(XYZ.Zero, XYZ.BasisX)));
+            LinkModelWithMaterialOfId(doc, brick.Id, new Material { Name = "Steel", Color = new Color(128, 128, 128) });
 
             Assert.Equal(new[]
             {
                 "mesh Brick|0.80,0.00,0.00|1.00|",
                 "mesh Brick|0.80,0.00,0.00|1.00|",
                 "mesh R255G255B0_50|1.00,1.00,0.00|0.50|",
+                "mesh Steel|0.50,0.50,0.50|1.00|",
                 "polyline -1|1.00,1.00,1.00|1.00|",
                 "polyline -2000013|0.00,0.50,0.00|1.00|",
             }, Export(view, true, out _));
@@ -106,12 +108,24 @@ namespace RVT2LMV.Tests
             var view2 = doc2.AddElement(new View3D());
             var stone = doc2.AddElement(new Material { Name = "Stone" });
             AddGeometry(doc2, BuiltInCategory.OST_Walls, Node(stone, Appearance("Stone", "1/Mats/stone.png")), Triangle());
+            LinkModelWithMaterialOfId(doc2, stone.Id, new Material { Name = "Marble" }, Appearance("Marble", "1/Mats/stone.png"));
             WithTextureLibrary(mats =>
             {
                 File.WriteAllText(Path.Combine(mats, "stone.png"), "stone texels");
-                Assert.Equal(new[] { "mesh Stone|0.20,0.40,0.60|0.75|textures/stone.png" }, Export(view2, false, out string dir));
+                Assert.Equal(new[] { "mesh Marble|0.20,0.40,0.60|0.75|textures/stone.png", "mesh Stone|0.20,0.40,0.60|0.75|textures/stone.png" }, Export(view2, false, out string dir));
                 Assert.Equal("stone texels", File.ReadAllText(Path.Combine(dir, "textures", "stone.png")));
             });
+        }
+
+        // Links a model whose material, drawn on its first element, takes the id of a host material.
+        private static void LinkModelWithMaterialOfId(Document host, ElementId id, Material material, Asset appearance = null)
+        {
+            var linked = new Document(@"C:\models\linked.rvt");
+            var element = AddGeometry(linked, BuiltInCategory.OST_Walls);
+            Assert.Equal(id.IntegerValue, linked.AddElement(material).Id.IntegerValue);
+            element.RenderNodes.Add(Node(material, appearance));
+            element.RenderNodes.Add(Triangle());
+            host.AddElement(new RevitLinkInstance(linked, Transform.Identity));
         }
 
         // A bitmap found in neither the texture library nor the additional paths leaves the

@@ -38,7 +38,7 @@ namespace RVT2LMV
 
         public void AddSimpleMaterial(ElementId key, ExtractorToolkitInterop.Color color)
         {
-            if (ReuseMaterial(key))
+            if (ReuseMaterial(key.IntegerValue))
                 return;
 
             WriteMaterial(key.IntegerValue.ToString(CultureInfo.InvariantCulture), "SimpleMaterial", color, null);
@@ -46,9 +46,9 @@ namespace RVT2LMV
         }
 
         /// <summary>
-        /// Without an override the material is keyed by its id. An element the view overrides, and
-        /// a node without a material, get the material of their colour and transparency, keyed by
-        /// both in m_vgKey2MatIndex.
+        /// Without an override the material is keyed by its document and id. An element the view
+        /// overrides, and a node without a material, get the material of their colour and
+        /// transparency, keyed by both in m_vgKey2MatIndex.
         /// </summary>
         public void AddSimpleMaterial(Document doc, ElementId curElemId, ElementId materialId, MaterialNode node)
         {
@@ -59,13 +59,14 @@ namespace RVT2LMV
 
             if (!isOverridden && materialId != ElementId.InvalidElementId)
             {
-                if (ReuseMaterial(materialId))
+                var key = Tuple.Create(doc, materialId.IntegerValue);
+                if (ReuseMaterial(key))
                     return;
 
                 Element material = doc.GetElement(materialId);
                 string name = material != null ? material.Name : materialId.IntegerValue.ToString(CultureInfo.InvariantCulture);
                 WriteMaterial(name, "SimpleMaterial", ToLmvColor(node.Color, transparency), null);
-                m_materialKeys[materialId.IntegerValue] = m_currentIndex;
+                m_materialKeys[key] = m_currentIndex;
                 return;
             }
 
@@ -95,11 +96,13 @@ namespace RVT2LMV
 
         /// <summary>
         /// The generic appearance: its diffuse colour and transparency, and the bitmap connected to
-        /// the diffuse colour, which is copied into the package when it is found.
+        /// the diffuse colour, which is copied into the package when it is found. The id alone may
+        /// name another model's material, so the key holds the appearance's name too.
         /// </summary>
         public void AddMaterial(ElementId materialId, Asset asset)
         {
-            if (ReuseMaterial(materialId))
+            var key = Tuple.Create(materialId.IntegerValue, asset?.Name);
+            if (ReuseMaterial(key))
                 return;
 
             if (asset == null)
@@ -128,7 +131,7 @@ namespace RVT2LMV
                 }
 
                 WriteMaterial(asset.Name, "Appearance", color, texture);
-                m_materialKeys[materialId.IntegerValue] = m_currentIndex;
+                m_materialKeys[key] = m_currentIndex;
             }
             finally
             {
@@ -171,9 +174,9 @@ namespace RVT2LMV
             ((long*)m_pConnectedAssetCache)[1]++;
         }
 
-        private bool ReuseMaterial(ElementId key)
+        private bool ReuseMaterial(object key)
         {
-            object index = m_materialKeys[key.IntegerValue];
+            object index = m_materialKeys[key];
             if (index == null)
                 return false;
 
