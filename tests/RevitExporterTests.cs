@@ -198,21 +198,27 @@ namespace RVT2LMV.Tests
         }
 
         // The building-shell list leaves out what it does not name. Instances crossing a face of a
-        // moved section box are cut and share no geometry; those inside it do. An empty sub-instance
-        // without a transform gets no node: its own sub-instance hangs under the element's node.
+        // moved section box are cut and share no geometry, in the host or in a link moved to the
+        // box; those inside it share. An empty sub-instance without a transform gets no node: its
+        // own sub-instance hangs under the element's node.
         [Fact]
         public void ShellListSectionBoxAndEmptySubInstances()
         {
+            FamilyInstance AddBox(Document d, FamilySymbol symbol, double x)
+            {
+                FamilyInstance chair = Add(d, new FamilyInstance { Name = "Box", Symbol = symbol }, Instance(symbol, P(x, 3, 3), Triangle(1)));
+                chair.SetBoundingBox(Box(P(x, 2, 2), P(x + 7, 8, 8)));
+                return chair;
+            }
+
             var doc = new Document("/models/rules.rvt");
             var box = Symbol(doc, "Box");
             var outer = Symbol(doc, "Outer");
-            var chairs = new List<FamilyInstance>();
-            foreach (double x in new[] { 108.0, 108.0, 102.0, 102.0 })
-            {
-                FamilyInstance chair = Add(doc, new FamilyInstance { Name = "Box", Symbol = box }, Instance(box, P(x, 3, 3), Triangle(1)));
-                chair.SetBoundingBox(Box(P(x, 2, 2), P(x + 7, 8, 8)));
-                chairs.Add(chair);
-            }
+            var chairs = new[] { 108.0, 108.0, 102.0, 102.0 }.Select(x => AddBox(doc, box, x)).ToList();
+            var site = new Document("/models/site.rvt");
+            var siteBox = Symbol(site, "Box");
+            chairs.AddRange(new[] { 8.0, 8.0 }.Select(x => AddBox(site, siteBox, x)).ToList());
+            Add(doc, new RevitLinkInstance(site, Transform.CreateTranslation(P(100, 0, 0))) { Name = "Site" });
             var nested = Add(doc, new Element { Name = "Nested" }, Triangle(3),
                 new InstanceNode(outer.Id, Transform.Identity) { Children = { Instance(box, P(105, 5, 5), Triangle(1)) } });
             var left = Add(doc, new Wall { Name = "Left out" }, Triangle(2));
@@ -227,10 +233,30 @@ namespace RVT2LMV.Tests
             string[][] geometry = chairs.Select(c => Package.GeometryOf(package.Node(c))).ToArray();
             Assert.NotEqual(geometry[0], geometry[1]);
             Assert.Equal(geometry[2], geometry[3]);
+            Assert.NotEqual(geometry[4], geometry[5]);
 
             XElement inner = Package.Children(package.Node(nested)).Single();
             Assert.Equal(new double[] { 1, 0, 0, 0, 1, 0, 0, 0, 1, 105, 5, 5 }, Package.Numbers(inner.Element("transform")));
             Assert.Single(Package.GeometryOf(inner));
+        }
+
+        // In one element, the second instance of a symbol takes the geometry cached by the first,
+        // whatever its own nodes draw: both refer to the first's geometry, written once.
+        [Fact]
+        public void SecondInstanceOfASymbolInOneElementTakesTheFirstsGeometry()
+        {
+            var doc = new Document("/models/desk.rvt");
+            var drawer = Symbol(doc, "Drawer");
+            var desk = Add(doc, new Element { Name = "Desk" }, Instance(drawer, P(0, 0, 1), Triangle(1)), Instance(drawer, P(0, 0, 2), Triangle(2)));
+            var view = doc.AddElement(new View3D { Name = "{3D}" });
+
+            Package package = Export(doc, view, new List<string>());
+
+            string[][] geometry = Package.Children(package.Node(desk)).Select(Package.GeometryOf).ToArray();
+            Assert.Equal(2, geometry.Length);
+            Assert.Equal(geometry[0], geometry[1]);
+            Assert.Equal(new double[] { 0, 0, 0, 1, 0, 0, 0, 1, 0 }, Package.Numbers(package.Geometry[geometry[0].Single()].Element("vertices")));
+            Assert.Single(package.Geometry);
         }
 
         // Rebar drawn solid in a fine view comes out as its centrelines; its meshes are left out.

@@ -35,8 +35,7 @@ namespace RVT2LMV
             m_symbolId = Autodesk.Revit.DB.ElementId.InvalidElementId.IntegerValue;
             m_transform = null;
             m_parentGeometry = null;
-            // The id is taken once, at construction. InstanceId has no setter, and SymbolUniqueId
-            // embeds this id.
+            // The id is taken once, at construction. InstanceId has no setter.
             m_instanceId = InstanceCounter.Instance().Up();
             m_geometry = new Dictionary<uint, TriMesh>();
             m_curvePntsList = new Dictionary<uint, IList<IList<XYZ>>>();
@@ -126,9 +125,9 @@ namespace RVT2LMV
             }
             set
             {
-                // Suffixing the instance id keeps the key distinct for instances sharing a symbol.
-                // For example, "ab-12" on instance 7 becomes "ab12_7".
-                m_symUniqueId = string.Format("{0}_{1}", value.Replace("-", ""), m_instanceId.ToString());
+                // The symbol id is suffixed, so instances sharing a symbol share the key. For
+                // example, "ab-12" of symbol 7 becomes "ab12_7".
+                m_symUniqueId = string.Format("{0}_{1}", value.Replace("-", ""), m_symbolId.ToString());
             }
         }
 

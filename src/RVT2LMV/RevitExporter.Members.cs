@@ -145,12 +145,22 @@ namespace RVT2LMV
             if (top != null)
                 m_nextNode = *top;
 
-            // The coordinates of a linked document reach the model through its link instances.
+            WriteInstanceNode(m_nextNode, elem, instanceGeometry, ToModel(null), true);
+        }
+
+        /// <summary>
+        /// The coordinates of a linked document reach the model through its link instances on
+        /// m_links, outermost first; a link instance's own box is in its host's, so it is skipped.
+        /// </summary>
+        private Transform ToModel(Element skipped)
+        {
             Transform toModel = Transform.Identity;
             foreach (RevitLinkInstance link in m_links.Reverse())
-                toModel = toModel.Multiply(link.GetTotalTransform());
-
-            WriteInstanceNode(m_nextNode, elem, instanceGeometry, toModel, true);
+            {
+                if (link != skipped)
+                    toModel = toModel.Multiply(link.GetTotalTransform());
+            }
+            return toModel;
         }
 
         /// <summary>
@@ -227,11 +237,7 @@ namespace RVT2LMV
 
             string symbolKey = null;
             if (!string.IsNullOrEmpty(instance.SymbolUniqueId) && !m_isCurrentElementCutBySectionBox)
-            {
-                // SymbolUniqueId ends with "_<instance id>"; the symbol itself is what comes before.
-                string symbolUniqueId = instance.SymbolUniqueId.Substring(0, instance.SymbolUniqueId.LastIndexOf('_'));
-                symbolKey = $"{GetCurrentDocument().PathName}|{symbolUniqueId}";
-            }
+                symbolKey = $"{GetCurrentDocument().PathName}|{instance.SymbolUniqueId}";
 
             SharedSymbolData shared = null;
             var drawn = new List<GeometryData>();
@@ -435,6 +441,9 @@ namespace RVT2LMV
         {
             if (m_sectionBox == null || boundingBox == null)
                 return false;
+
+            // The section box is in the model's coordinates, a linked element's box in its document's.
+            boundingBox.Transform = ToModel(m_currElem).Multiply(boundingBox.Transform);
 
             if (IsEdgeThroughFace(boundingBox, m_sectionBox) || IsEdgeThroughFace(m_sectionBox, boundingBox))
                 return true;
