@@ -105,8 +105,7 @@ class Program
         view = doc.AddElement(new View3D { Name = "{3D}", DetailLevel = ViewDetailLevel.Fine });
         view.AddParameter(new Parameter(BuiltInParameter.VIEW_PHASE, phase.Id));
         view.SetOrientation(new ViewOrientation3D(new XYZ(-20, -20, 15), XYZ.BasisZ, new XYZ(1, 1, -0.5).Normalize()));
-        view.CameraInfo = new CameraInfo(true, 30.0, 16.0, 9.0, 0.1, 1000.0);
-        doc.ActiveView = view;
+        view.CameraInfo = new CameraInfo(true, 30.0, 16.0, 9.0);
         return doc;
     }
 }

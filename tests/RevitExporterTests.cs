@@ -128,7 +128,7 @@ namespace RVT2LMV.Tests
             var oldRoom = doc.AddElement(new Room { Name = "Store", Solid = new Solid(new[] { shell }) });
             oldRoom.AddParameter(new Parameter(BuiltInParameter.ROOM_PHASE, demolished.Id));
 
-            var view = doc.AddElement(new View3D { Name = "{3D}", CameraInfo = new CameraInfo(true, 10, 2, 1, 0, 0) });
+            var view = doc.AddElement(new View3D { Name = "{3D}", CameraInfo = new CameraInfo(true, 10, 2, 1) });
             view.AddParameter(new Parameter(BuiltInParameter.VIEW_PHASE, phase.Id));
             view.SetOrientation(new ViewOrientation3D(P(0, -10, 0), XYZ.BasisZ, XYZ.BasisY));
 

@@ -7,7 +7,7 @@ using System.Text;
 
 namespace Autodesk.Revit.DB
 {
-    public class ElementId : IEquatable<ElementId>, IComparable<ElementId>
+    public class ElementId : IEquatable<ElementId>
     {
         public ElementId(int id)
             : this((long)id)
@@ -24,11 +24,6 @@ namespace Autodesk.Revit.DB
         {
         }
 
-        public ElementId(BuiltInParameter id)
-            : this((long)id)
-        {
-        }
-
         public static ElementId InvalidElementId { get; } = new ElementId(-1L);
 
         public long Value { get; }
@@ -37,7 +32,6 @@ namespace Autodesk.Revit.DB
         public bool Equals(ElementId other) => !(other is null) && other.Value == Value;
         public override bool Equals(object obj) => Equals(obj as ElementId);
         public override int GetHashCode() => Value.GetHashCode();
-        public int CompareTo(ElementId other) => Value.CompareTo(other.Value);
         public override string ToString() => Value.ToString();
 
         public static bool operator ==(ElementId left, ElementId right) => left is null ? right is null : left.Equals(right);
@@ -73,44 +67,18 @@ namespace Autodesk.Revit.DB
         public override int GetHashCode() => IsValid ? (Red << 16) | (Green << 8) | Blue : -1;
     }
 
-    public class ForgeTypeId : IEquatable<ForgeTypeId>
+    public class ForgeTypeId
     {
-        public ForgeTypeId()
-            : this(string.Empty)
-        {
-        }
-
         public ForgeTypeId(string typeId)
         {
             TypeId = typeId ?? string.Empty;
         }
 
         public string TypeId { get; }
-
-        public bool Empty() => TypeId.Length == 0;
-        public bool Equals(ForgeTypeId other) => !(other is null) && other.TypeId == TypeId;
-        public override bool Equals(object obj) => Equals(obj as ForgeTypeId);
-        public override int GetHashCode() => TypeId.GetHashCode();
-        public override string ToString() => TypeId;
-
-        public static bool operator ==(ForgeTypeId left, ForgeTypeId right) => left is null ? right is null : left.Equals(right);
-        public static bool operator !=(ForgeTypeId left, ForgeTypeId right) => !(left == right);
-    }
-
-    public enum DisplayUnit
-    {
-        IMPERIAL,
-        METRIC
     }
 
     public class Units
     {
-        public Units(DisplayUnit unitSystem)
-        {
-            UnitSystem = unitSystem;
-        }
-
-        public DisplayUnit UnitSystem { get; }
     }
 
     // Elements get their id and UniqueId from AddElement; ids count up from 1 in each document.
@@ -138,12 +106,8 @@ namespace Autodesk.Revit.DB
         public string PathName { get; }
         public string Title { get; }
         public bool IsLinked { get; set; }
-        public View ActiveView { get; set; }
-        public DisplayUnit DisplayUnitSystem { get; set; } = DisplayUnit.IMPERIAL;
 
         internal IList<Element> Elements => m_elements;
-
-        public Units GetUnits() => new Units(DisplayUnitSystem);
 
         public T AddElement<T>(T element) where T : Element
         {
@@ -201,7 +165,6 @@ namespace Autodesk.Revit.DB
         public Document Document { get; internal set; }
         public virtual string Name { get; set; } = string.Empty;
         public Category Category { get; set; }
-        public bool IsValidObject => true;
         public ParameterSet Parameters => new ParameterSet(m_parameters);
 
         // What the custom exporter replays for this element, in order.
@@ -228,10 +191,6 @@ namespace Autodesk.Revit.DB
                 return null;
             return m_parameters.Concat(m_hiddenParameters).FirstOrDefault(p => (p.Definition as InternalDefinition)?.BuiltInParameter == parameterId);
         }
-
-        public Parameter LookupParameter(string name) => m_parameters.FirstOrDefault(p => p.Definition.Name == name);
-
-        public IList<Parameter> GetOrderedParameters() => new List<Parameter>(m_parameters);
 
         public BoundingBoxXYZ get_BoundingBox(View view) => m_boundingBox is null ? null : new BoundingBoxXYZ(m_boundingBox);
 
@@ -277,7 +236,6 @@ namespace Autodesk.Revit.DB
         private readonly List<FamilyInstance> m_subComponents = new List<FamilyInstance>();
 
         public FamilySymbol Symbol { get; set; }
-        public Element Host { get; set; }
         public Element SuperComponent { get; private set; }
 
         public void AddSubComponent(FamilyInstance subComponent)
@@ -315,8 +273,6 @@ namespace Autodesk.Revit.DB
     {
         public Color Color { get; set; } = new Color(128, 128, 128);
         public int Transparency { get; set; }
-        public ElementId AppearanceAssetId { get; set; } = ElementId.InvalidElementId;
-        public string MaterialClass { get; set; } = string.Empty;
     }
 
     public class RevitLinkType : ElementType
@@ -340,15 +296,6 @@ namespace Autodesk.Revit.DB
         public Transform GetTotalTransform() => new Transform(m_totalTransform);
     }
 
-    public enum CategoryType
-    {
-        Invalid,
-        Model,
-        Annotation,
-        Internal,
-        AnalyticalModel
-    }
-
     public class Category : IDisposable
     {
         public Category(ElementId id, string name)
@@ -359,31 +306,10 @@ namespace Autodesk.Revit.DB
 
         public ElementId Id { get; }
         public string Name { get; set; }
-        public CategoryType CategoryType { get; set; } = CategoryType.Model;
         public Color LineColor { get; set; } = Color.InvalidColorValue;
-        public Material Material { get; set; }
-        public Category Parent { get; private set; }
-        public IList<Category> SubCategories { get; } = new List<Category>();
-
-        public BuiltInCategory BuiltInCategory
-        {
-            get
-            {
-                if (Id.Value < 0 && Enum.IsDefined(typeof(BuiltInCategory), (int)Id.Value))
-                    return (BuiltInCategory)(int)Id.Value;
-                return BuiltInCategory.INVALID;
-            }
-        }
 
         // One category object per document and built-in category.
         public static Category GetCategory(Document document, BuiltInCategory categoryId) => document.GetCategory(categoryId);
-
-        public Category AddSubCategory(ElementId id, string name)
-        {
-            var subCategory = new Category(id, name) { Parent = this, CategoryType = CategoryType };
-            SubCategories.Add(subCategory);
-            return subCategory;
-        }
 
         public void Dispose()
         {
@@ -400,10 +326,7 @@ namespace Autodesk.Revit.DB
     {
         public SpatialElementGeometryCalculator(Document document)
         {
-            Document = document;
         }
-
-        public Document Document { get; }
 
         public static bool CanCalculateGeometry(SpatialElement spatialElement) => spatialElement?.Solid != null;
 

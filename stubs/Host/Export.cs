@@ -49,48 +49,40 @@ namespace Autodesk.Revit.DB
 
     public abstract class RenderNode
     {
-        public string NodeName { get; set; } = string.Empty;
     }
 
     public class CameraInfo
     {
-        public CameraInfo(bool isPerspective, double targetDistance, double horizontalExtent, double verticalExtent, double nearDistance, double farDistance)
+        public CameraInfo(bool isPerspective, double targetDistance, double horizontalExtent, double verticalExtent)
         {
             IsPespective = isPerspective;
             TargetDistance = targetDistance;
             HorizontalExtent = horizontalExtent;
             VerticalExtent = verticalExtent;
-            NearDistance = nearDistance;
-            FarDistance = farDistance;
         }
 
         public bool IsPespective { get; }
         public double TargetDistance { get; }
         public double HorizontalExtent { get; }
         public double VerticalExtent { get; }
-        public double NearDistance { get; }
-        public double FarDistance { get; }
     }
 
     public class ViewNode : RenderNode
     {
         private readonly CameraInfo m_cameraInfo;
 
-        public ViewNode(ElementId viewId, CameraInfo cameraInfo)
+        public ViewNode(CameraInfo cameraInfo)
         {
-            ViewId = viewId;
             m_cameraInfo = cameraInfo;
         }
-
-        public ElementId ViewId { get; }
 
         public CameraInfo GetCameraInfo() => m_cameraInfo;
     }
 
+    // The stand-in sets no appearance override.
     public class MaterialNode : RenderNode
     {
         private Asset m_appearance;
-        private Asset m_appearanceOverride;
 
         public MaterialNode(ElementId materialId)
         {
@@ -100,21 +92,14 @@ namespace Autodesk.Revit.DB
         public ElementId MaterialId { get; }
         public Color Color { get; set; } = new Color(128, 128, 128);
         public double Transparency { get; set; }
-        public int Glossiness { get; set; }
-        public int Smoothness { get; set; }
-        public bool HasOverriddenAppearance => m_appearanceOverride != null;
+        public bool HasOverriddenAppearance => false;
 
         public Asset GetAppearance() => m_appearance;
-        public Asset GetAppearanceOverride() => m_appearanceOverride;
+        public Asset GetAppearanceOverride() => null;
 
         public void SetAppearance(Asset asset)
         {
             m_appearance = asset;
-        }
-
-        public void SetAppearanceOverride(Asset asset)
-        {
-            m_appearanceOverride = asset;
         }
     }
 
@@ -150,19 +135,11 @@ namespace Autodesk.Revit.DB
         }
 
         public DistributionOfNormals DistributionOfNormals { get; }
-        public int NumberOfPoints => m_points.Count;
-        public int NumberOfFacets => m_facets.Count;
-        public int NumberOfUVs => m_uvs.Count;
-        public int NumberOfNormals => m_normals.Count;
 
         public IList<XYZ> GetPoints() => new List<XYZ>(m_points);
         public IList<PolymeshFacet> GetFacets() => new List<PolymeshFacet>(m_facets);
         public IList<UV> GetUVs() => new List<UV>(m_uvs);
         public IList<XYZ> GetNormals() => new List<XYZ>(m_normals);
-        public XYZ GetPoint(int index) => m_points[index];
-        public PolymeshFacet GetFacet(int index) => m_facets[index];
-        public UV GetUV(int index) => m_uvs[index];
-        public XYZ GetNormal(int index) => m_normals[index];
     }
 
     public class CurveNode : RenderNode
@@ -198,24 +175,17 @@ namespace Autodesk.Revit.DB
     public class LinkNode : RenderNode
     {
         private readonly Document m_document;
-        private readonly ElementId m_symbolId;
-        private readonly Transform m_transform;
 
-        public LinkNode(Document document, ElementId symbolId, Transform transform)
+        public LinkNode(Document document)
         {
             m_document = document;
-            m_symbolId = symbolId;
-            m_transform = new Transform(transform);
         }
 
         public Document GetDocument() => m_document;
-        public ElementId GetSymbolId() => m_symbolId;
-        public Transform GetTransform() => new Transform(m_transform);
     }
 
     public class FaceNode : RenderNode
     {
-        public IList<RenderNode> Children { get; } = new List<RenderNode>();
     }
 
     public class LightNode : RenderNode
@@ -252,8 +222,8 @@ namespace Autodesk.Revit.DB
     // OnViewEnd and Finish. Exported elements: not element types, views, rooms or spaces, and
     // either having render nodes or being link instances. Skip from a ...Begin call skips
     // what is inside and the matching ...End. IsCanceled is asked before each element; once it
-    // is true no further element begins, but what has begun still ends. Curve, polyline, point
-    // and segment nodes are replayed only when IncludeGeometricObjects is true. An exception
+    // is true no further element begins, but what has begun still ends. Curve nodes are
+    // replayed only when IncludeGeometricObjects is true. An exception
     // from the context ends the export unless ShouldStopOnError is false, in which case the
     // failing element is left and the next one follows. Finish is called in every case after
     // a successful Start.
@@ -278,7 +248,7 @@ namespace Autodesk.Revit.DB
 
             try
             {
-                if (m_context.OnViewBegin(new ViewNode(view.Id, view.CameraInfo)) == RenderNodeAction.Proceed)
+                if (m_context.OnViewBegin(new ViewNode(view.CameraInfo)) == RenderNodeAction.Proceed)
                 {
                     ExportElements(view.Document ?? m_document);
                     m_context.OnViewEnd(view.Id);
@@ -326,7 +296,7 @@ namespace Autodesk.Revit.DB
                 var link = element as RevitLinkInstance;
                 if (link?.GetLinkDocument() != null)
                 {
-                    var linkNode = new LinkNode(link.GetLinkDocument(), link.GetTypeId(), link.GetTotalTransform());
+                    var linkNode = new LinkNode(link.GetLinkDocument());
                     if (m_context.OnLinkBegin(linkNode) == RenderNodeAction.Proceed)
                     {
                         completed = ExportElements(link.GetLinkDocument());
@@ -360,36 +330,8 @@ namespace Autodesk.Revit.DB
                             m_context.OnInstanceEnd(instance);
                         }
                         break;
-                    case FaceNode face:
-                        if (m_context.OnFaceBegin(face) == RenderNodeAction.Proceed)
-                        {
-                            ExportNodes(face.Children);
-                            m_context.OnFaceEnd(face);
-                        }
-                        break;
-                    case LightNode light:
-                        m_context.OnLight(light);
-                        break;
-                    case RPCNode rpc:
-                        m_context.OnRPC(rpc);
-                        break;
-                    case TextNode text:
-                        m_context.OnText(text);
-                        break;
                     case CurveNode curve when IncludeGeometricObjects:
                         m_context.OnCurve(curve);
-                        break;
-                    case PolylineNode polyline when IncludeGeometricObjects:
-                        m_context.OnPolyline(polyline);
-                        break;
-                    case PointNode point when IncludeGeometricObjects:
-                        m_context.OnPoint(point);
-                        break;
-                    case LineSegment segment when IncludeGeometricObjects:
-                        m_context.OnLineSegment(segment);
-                        break;
-                    case PolylineSegments segments when IncludeGeometricObjects:
-                        m_context.OnPolylineSegments(segments);
                         break;
                 }
             }

@@ -16,8 +16,6 @@ namespace Autodesk.Revit.DB
             m_predicate = predicate;
         }
 
-        public bool PassesElement(Element element) => m_predicate(element);
-
         public bool PassesFilter(Element element) => m_predicate(element);
 
         public void Dispose()
@@ -30,16 +28,13 @@ namespace Autodesk.Revit.DB
         public ElementIsElementTypeFilter(bool inverted = false)
             : base(e => (e is ElementType) != inverted)
         {
-            Inverted = inverted;
         }
-
-        public bool Inverted { get; }
     }
 
     public class LogicalOrFilter : ElementFilter
     {
         public LogicalOrFilter(ElementFilter filter1, ElementFilter filter2)
-            : base(e => filter1.PassesElement(e) || filter2.PassesElement(e))
+            : base(e => filter1.PassesFilter(e) || filter2.PassesFilter(e))
         {
         }
     }
@@ -57,19 +52,11 @@ namespace Autodesk.Revit.DB
 
         public FilteredElementCollector OfClass(Type type) => Where(type.IsInstanceOfType);
 
-        public FilteredElementCollector OfCategory(BuiltInCategory category) => Where(e => e.Category?.Id == new ElementId(category));
-
-        public FilteredElementCollector WhereElementIsElementType() => Where(e => e is ElementType);
-
         public FilteredElementCollector WhereElementIsNotElementType() => Where(e => !(e is ElementType));
 
-        public FilteredElementCollector WherePasses(ElementFilter filter) => Where(filter.PassesElement);
-
-        public IList<Element> ToElements() => this.ToList();
+        public FilteredElementCollector WherePasses(ElementFilter filter) => Where(filter.PassesFilter);
 
         public ICollection<ElementId> ToElementIds() => this.Select(e => e.Id).ToList();
-
-        public Element FirstElement() => this.FirstOrDefault();
 
         public FilteredElementIterator GetElementIterator() => new FilteredElementIterator(this.ToList());
 

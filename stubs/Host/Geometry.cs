@@ -6,10 +6,6 @@ namespace Autodesk.Revit.DB
 {
     public class XYZ
     {
-        public XYZ()
-        {
-        }
-
         public XYZ(double x, double y, double z)
         {
             X = x;
@@ -55,29 +51,20 @@ namespace Autodesk.Revit.DB
             return length > 0 ? Divide(length) : new XYZ(X, Y, Z);
         }
 
-        public bool IsAlmostEqualTo(XYZ source) => IsAlmostEqualTo(source, 1e-9);
-
-        public bool IsAlmostEqualTo(XYZ source, double tolerance)
+        public bool IsAlmostEqualTo(XYZ source)
         {
-            return Math.Abs(X - source.X) <= tolerance && Math.Abs(Y - source.Y) <= tolerance && Math.Abs(Z - source.Z) <= tolerance;
+            return Math.Abs(X - source.X) <= 1e-9 && Math.Abs(Y - source.Y) <= 1e-9 && Math.Abs(Z - source.Z) <= 1e-9;
         }
 
         public static XYZ operator +(XYZ left, XYZ right) => left.Add(right);
         public static XYZ operator -(XYZ left, XYZ right) => left.Subtract(right);
         public static XYZ operator -(XYZ source) => new XYZ(-source.X, -source.Y, -source.Z);
         public static XYZ operator *(XYZ left, double value) => left.Multiply(value);
-        public static XYZ operator *(double value, XYZ right) => right.Multiply(value);
         public static XYZ operator /(XYZ left, double value) => left.Divide(value);
-
-        public override string ToString() => FormattableString.Invariant($"({X}, {Y}, {Z})");
     }
 
     public class UV
     {
-        public UV()
-        {
-        }
-
         public UV(double u, double v)
         {
             U = u;
@@ -180,20 +167,17 @@ namespace Autodesk.Revit.DB
         {
             Min = XYZ.Zero;
             Max = XYZ.Zero;
-            Enabled = true;
         }
 
         public BoundingBoxXYZ(BoundingBoxXYZ source)
         {
             Min = source.Min;
             Max = source.Max;
-            Enabled = source.Enabled;
             m_transform = new Transform(source.m_transform);
         }
 
         public XYZ Min { get; set; }
         public XYZ Max { get; set; }
-        public bool Enabled { get; set; }
 
         public Transform Transform
         {
@@ -241,22 +225,19 @@ namespace Autodesk.Revit.DB
         public ElementId GraphicsStyleId { get; set; } = ElementId.InvalidElementId;
     }
 
-    // A curve maps a parameter range [GetEndParameter(0), GetEndParameter(1)] to points.
-    // Evaluate(t, true) maps t in [0, 1] onto that range (onto one period when unbound).
+    // A bound curve maps a parameter range [GetEndParameter(0), GetEndParameter(1)] to points.
+    // Evaluate(t, true) maps t in [0, 1] onto that range.
     public abstract class Curve : GeometryObject
     {
         protected double m_start;
         protected double m_end;
 
-        public bool IsBound { get; private set; } = true;
+        public bool IsBound => true;
         public virtual bool IsCyclic => false;
-        protected virtual double Period => throw new Autodesk.Revit.Exceptions.InvalidOperationException("The curve is not cyclic.");
         public abstract double Length { get; }
 
         public double GetEndParameter(int index)
         {
-            if (!IsBound)
-                throw new Autodesk.Revit.Exceptions.InvalidOperationException("The curve is unbound.");
             switch (index)
             {
                 case 0: return m_start;
@@ -269,16 +250,7 @@ namespace Autodesk.Revit.DB
 
         public XYZ Evaluate(double parameter, bool normalized)
         {
-            if (!normalized)
-                return EvaluateAt(parameter);
-            if (IsBound)
-                return EvaluateAt(m_start + parameter * (m_end - m_start));
-            return EvaluateAt(parameter * Period);
-        }
-
-        public void MakeUnbound()
-        {
-            IsBound = false;
+            return EvaluateAt(normalized ? m_start + parameter * (m_end - m_start) : parameter);
         }
 
         protected abstract XYZ EvaluateAt(double parameter);
@@ -296,7 +268,7 @@ namespace Autodesk.Revit.DB
 
         public XYZ Origin { get; }
         public XYZ Direction { get; }
-        public override double Length => IsBound ? m_end - m_start : double.PositiveInfinity;
+        public override double Length => m_end - m_start;
 
         public static Line CreateBound(XYZ endpoint1, XYZ endpoint2)
         {
@@ -306,36 +278,29 @@ namespace Autodesk.Revit.DB
             return new Line(endpoint1, endpoint2 - endpoint1, length);
         }
 
-        public static Line CreateUnbound(XYZ origin, XYZ direction)
-        {
-            var line = new Line(origin, direction, 0);
-            line.MakeUnbound();
-            return line;
-        }
-
         protected override XYZ EvaluateAt(double parameter) => Origin + Direction * parameter;
     }
 
     // Angle-parametrised: point(t) = Center + Radius (cos t XDirection + sin t YDirection).
     public class Arc : Curve
     {
+        private readonly XYZ m_center;
+        private readonly double m_radius;
+        private readonly XYZ m_xDirection;
+        private readonly XYZ m_yDirection;
+
         private Arc(XYZ center, double radius, double startAngle, double endAngle, XYZ xAxis, XYZ yAxis)
         {
-            Center = center;
-            Radius = radius;
-            XDirection = xAxis.Normalize();
-            YDirection = yAxis.Normalize();
+            m_center = center;
+            m_radius = radius;
+            m_xDirection = xAxis.Normalize();
+            m_yDirection = yAxis.Normalize();
             m_start = startAngle;
             m_end = endAngle;
         }
 
-        public XYZ Center { get; }
-        public double Radius { get; }
-        public XYZ XDirection { get; }
-        public XYZ YDirection { get; }
         public override bool IsCyclic => true;
-        protected override double Period => 2 * Math.PI;
-        public override double Length => Radius * (IsBound ? m_end - m_start : Period);
+        public override double Length => m_radius * (m_end - m_start);
 
         public static Arc Create(XYZ center, double radius, double startAngle, double endAngle, XYZ xAxis, XYZ yAxis)
         {
@@ -344,45 +309,43 @@ namespace Autodesk.Revit.DB
 
         protected override XYZ EvaluateAt(double parameter)
         {
-            return Center + XDirection * (Radius * Math.Cos(parameter)) + YDirection * (Radius * Math.Sin(parameter));
+            return m_center + m_xDirection * (m_radius * Math.Cos(parameter)) + m_yDirection * (m_radius * Math.Sin(parameter));
         }
     }
 
     // Angle-parametrised: point(t) = Center + RadiusX cos t XDirection + RadiusY sin t YDirection.
     public class Ellipse : Curve
     {
+        private readonly XYZ m_center;
+        private readonly double m_radiusX;
+        private readonly double m_radiusY;
+        private readonly XYZ m_xDirection;
+        private readonly XYZ m_yDirection;
+
         private Ellipse(XYZ center, double radiusX, double radiusY, XYZ xAxis, XYZ yAxis, double startParameter, double endParameter)
         {
-            Center = center;
-            RadiusX = radiusX;
-            RadiusY = radiusY;
-            XDirection = xAxis.Normalize();
-            YDirection = yAxis.Normalize();
+            m_center = center;
+            m_radiusX = radiusX;
+            m_radiusY = radiusY;
+            m_xDirection = xAxis.Normalize();
+            m_yDirection = yAxis.Normalize();
             m_start = startParameter;
             m_end = endParameter;
         }
 
-        public XYZ Center { get; }
-        public double RadiusX { get; }
-        public double RadiusY { get; }
-        public XYZ XDirection { get; }
-        public XYZ YDirection { get; }
         public override bool IsCyclic => true;
-        protected override double Period => 2 * Math.PI;
 
         // Summed chords of 1000 segments; close enough for a stand-in.
         public override double Length
         {
             get
             {
-                double start = IsBound ? m_start : 0;
-                double end = IsBound ? m_end : Period;
                 const int segments = 1000;
                 double length = 0;
-                XYZ previous = EvaluateAt(start);
+                XYZ previous = EvaluateAt(m_start);
                 for (int i = 1; i <= segments; i++)
                 {
-                    XYZ current = EvaluateAt(start + (end - start) * i / segments);
+                    XYZ current = EvaluateAt(m_start + (m_end - m_start) * i / segments);
                     length += previous.DistanceTo(current);
                     previous = current;
                 }
@@ -397,7 +360,7 @@ namespace Autodesk.Revit.DB
 
         protected override XYZ EvaluateAt(double parameter)
         {
-            return Center + XDirection * (RadiusX * Math.Cos(parameter)) + YDirection * (RadiusY * Math.Sin(parameter));
+            return m_center + m_xDirection * (m_radiusX * Math.Cos(parameter)) + m_yDirection * (m_radiusY * Math.Sin(parameter));
         }
     }
 

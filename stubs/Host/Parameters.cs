@@ -14,45 +14,19 @@ namespace Autodesk.Revit.DB
         ELEM_TYPE_PARAM = -1000002,
         ELEM_FAMILY_AND_TYPE_PARAM = -1000003,
         ELEM_CATEGORY_PARAM = -1000004,
-        ALL_MODEL_TYPE_NAME = -1000005,
-        ALL_MODEL_FAMILY_NAME = -1000006,
         ALL_MODEL_MARK = -1000007,
-        ALL_MODEL_TYPE_COMMENTS = -1000008,
-        ALL_MODEL_INSTANCE_COMMENTS = -1000009,
-        SYMBOL_NAME_PARAM = -1000010,
         IFC_GUID = -1000011,
-        LEVEL_PARAM = -1000012,
-        PHASE_CREATED = -1000013,
-        PHASE_DEMOLISHED = -1000014,
         VIEW_PHASE = -1000015,
-        ROOM_PHASE = -1000016,
-        ROOM_NAME = -1000017,
-        ROOM_NUMBER = -1000018
+        ROOM_PHASE = -1000016
     }
 
     public enum BuiltInCategory
     {
         INVALID = -1,
         OST_Walls = -2000001,
-        OST_Doors = -2000002,
-        OST_Windows = -2000003,
         OST_Floors = -2000004,
-        OST_Roofs = -2000005,
-        OST_Ceilings = -2000006,
-        OST_Columns = -2000007,
-        OST_StructuralColumns = -2000008,
-        OST_StructuralFraming = -2000009,
-        OST_Stairs = -2000010,
         OST_Furniture = -2000011,
-        OST_GenericModel = -2000012,
-        OST_Lines = -2000013,
-        OST_Rooms = -2000014,
-        OST_MEPSpaces = -2000015,
-        OST_Rebar = -2000016,
-        OST_Levels = -2000017,
-        OST_Views = -2000018,
-        OST_Materials = -2000019,
-        OST_RvtLinks = -2000020
+        OST_Lines = -2000013
     }
 
     public enum StorageType
@@ -71,7 +45,7 @@ namespace Autodesk.Revit.DB
         protected Definition(string name, ForgeTypeId groupTypeId)
         {
             Name = name;
-            m_groupTypeId = groupTypeId ?? new ForgeTypeId();
+            m_groupTypeId = groupTypeId;
         }
 
         public string Name { get; }
@@ -79,7 +53,6 @@ namespace Autodesk.Revit.DB
         public ForgeTypeId GetGroupTypeId() => m_groupTypeId;
     }
 
-    // Id is the built-in parameter for built-in definitions, else a stable number from the name.
     public class InternalDefinition : Definition
     {
         public InternalDefinition(string name, BuiltInParameter builtInParameter = BuiltInParameter.INVALID, ForgeTypeId groupTypeId = null)
@@ -89,19 +62,6 @@ namespace Autodesk.Revit.DB
         }
 
         public BuiltInParameter BuiltInParameter { get; }
-
-        public ElementId Id
-        {
-            get
-            {
-                if (BuiltInParameter != BuiltInParameter.INVALID)
-                    return new ElementId(BuiltInParameter);
-                uint hash = 2166136261;
-                foreach (char c in Name)
-                    hash = (hash ^ c) * 16777619;
-                return new ElementId((long)(hash & 0x7fffffff));
-            }
-        }
     }
 
     // The storage type follows the value: string, int or bool, double, ElementId; null is None.
@@ -156,12 +116,7 @@ namespace Autodesk.Revit.DB
         public Definition Definition { get; }
         public StorageType StorageType { get; }
         public bool IsReadOnly { get; }
-        public bool HasValue => m_value != null;
         public Element Element { get; internal set; }
-        public ElementId Id => (Definition as InternalDefinition)?.Id ?? ElementId.InvalidElementId;
-
-        // When set, AsValueString returns this instead of the derived display string.
-        public string ValueString { get; set; }
 
         public string AsString() => m_value as string;
         public int AsInteger() => m_value is int i ? i : 0;
@@ -171,8 +126,6 @@ namespace Autodesk.Revit.DB
         // An element id shows as the name of the element it refers to.
         public string AsValueString()
         {
-            if (ValueString != null)
-                return ValueString;
             switch (StorageType)
             {
                 case StorageType.String:
@@ -201,9 +154,6 @@ namespace Autodesk.Revit.DB
         {
             m_parameters = new List<Parameter>(parameters);
         }
-
-        public int Size => m_parameters.Count;
-        public bool IsEmpty => m_parameters.Count == 0;
 
         public IEnumerator<Parameter> GetEnumerator() => m_parameters.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

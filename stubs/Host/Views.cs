@@ -17,7 +17,6 @@ namespace Autodesk.Revit.DB
         private readonly Dictionary<ElementId, OverrideGraphicSettings> m_elementOverrides = new Dictionary<ElementId, OverrideGraphicSettings>();
         private readonly Dictionary<ElementId, OverrideGraphicSettings> m_categoryOverrides = new Dictionary<ElementId, OverrideGraphicSettings>();
         private readonly Dictionary<ElementId, OverrideGraphicSettings> m_filterOverrides = new Dictionary<ElementId, OverrideGraphicSettings>();
-        private readonly Dictionary<ElementId, bool> m_filterVisibility = new Dictionary<ElementId, bool>();
         private readonly List<ElementId> m_filters = new List<ElementId>();
 
         public ElementId ViewTemplateId { get; set; } = ElementId.InvalidElementId;
@@ -42,28 +41,13 @@ namespace Autodesk.Revit.DB
 
         public ICollection<ElementId> GetFilters() => new List<ElementId>(m_filters);
 
-        public bool IsFilterApplied(ElementId filterElementId) => m_filters.Contains(filterElementId);
-
-        public void AddFilter(ElementId filterElementId)
-        {
-            if (!m_filters.Contains(filterElementId))
-                m_filters.Add(filterElementId);
-        }
-
         public OverrideGraphicSettings GetFilterOverrides(ElementId filterElementId) => Lookup(m_filterOverrides, filterElementId);
 
         public void SetFilterOverrides(ElementId filterElementId, OverrideGraphicSettings overrideGraphicSettings)
         {
-            AddFilter(filterElementId);
+            if (!m_filters.Contains(filterElementId))
+                m_filters.Add(filterElementId);
             m_filterOverrides[filterElementId] = overrideGraphicSettings.Copy();
-        }
-
-        public bool GetFilterVisibility(ElementId filterElementId) => !m_filterVisibility.TryGetValue(filterElementId, out bool visible) || visible;
-
-        public void SetFilterVisibility(ElementId filterElementId, bool visibility)
-        {
-            AddFilter(filterElementId);
-            m_filterVisibility[filterElementId] = visibility;
         }
 
         private static OverrideGraphicSettings Lookup(Dictionary<ElementId, OverrideGraphicSettings> overrides, ElementId id)
@@ -72,14 +56,13 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    // IsPerspective follows CameraInfo, which is orthographic with unit extents by default.
+    // CameraInfo is orthographic with unit extents by default.
     public class View3D : View
     {
         private ViewOrientation3D m_orientation = new ViewOrientation3D(XYZ.Zero, XYZ.BasisZ, XYZ.BasisY);
         private BoundingBoxXYZ m_sectionBox = new BoundingBoxXYZ();
 
-        public CameraInfo CameraInfo { get; set; } = new CameraInfo(false, 1.0, 1.0, 1.0, 0.0, 0.0);
-        public bool IsPerspective => CameraInfo.IsPespective;
+        public CameraInfo CameraInfo { get; set; } = new CameraInfo(false, 1.0, 1.0, 1.0);
         public bool IsSectionBoxActive { get; set; }
 
         public ViewOrientation3D GetOrientation() => m_orientation;
@@ -115,11 +98,10 @@ namespace Autodesk.Revit.DB
     public class OverrideGraphicSettings
     {
         public Color SurfaceForegroundPatternColor { get; private set; } = Color.InvalidColorValue;
-        public Color SurfaceBackgroundPatternColor { get; private set; } = Color.InvalidColorValue;
-        public bool IsSurfaceForegroundPatternVisible { get; private set; } = true;
-        public bool IsSurfaceBackgroundPatternVisible { get; private set; } = true;
+        public Color SurfaceBackgroundPatternColor { get; } = Color.InvalidColorValue;
+        public bool IsSurfaceForegroundPatternVisible { get; } = true;
+        public bool IsSurfaceBackgroundPatternVisible { get; } = true;
         public int Transparency { get; private set; }
-        public Color ProjectionLineColor { get; private set; } = Color.InvalidColorValue;
 
         public OverrideGraphicSettings SetSurfaceForegroundPatternColor(Color color)
         {
@@ -127,33 +109,9 @@ namespace Autodesk.Revit.DB
             return this;
         }
 
-        public OverrideGraphicSettings SetSurfaceBackgroundPatternColor(Color color)
-        {
-            SurfaceBackgroundPatternColor = color;
-            return this;
-        }
-
-        public OverrideGraphicSettings SetSurfaceForegroundPatternVisible(bool visible)
-        {
-            IsSurfaceForegroundPatternVisible = visible;
-            return this;
-        }
-
-        public OverrideGraphicSettings SetSurfaceBackgroundPatternVisible(bool visible)
-        {
-            IsSurfaceBackgroundPatternVisible = visible;
-            return this;
-        }
-
         public OverrideGraphicSettings SetSurfaceTransparency(int transparency)
         {
             Transparency = transparency;
-            return this;
-        }
-
-        public OverrideGraphicSettings SetProjectionLineColor(Color color)
-        {
-            ProjectionLineColor = color;
             return this;
         }
 

@@ -5,38 +5,20 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB.Visual
 {
-    public enum AssetPropertyType
-    {
-        Unknown,
-        Boolean,
-        Integer,
-        Double1,
-        Double4,
-        String,
-        Asset,
-        Reference
-    }
-
     // Any property may have connected properties, e.g. a colour with a connected bitmap asset.
     public class AssetProperty : IDisposable
     {
         private readonly List<AssetProperty> m_connectedProperties = new List<AssetProperty>();
 
-        public AssetProperty(string name, AssetPropertyType type)
+        public AssetProperty(string name)
         {
             Name = name;
-            Type = type;
         }
 
         public string Name { get; }
-        public AssetPropertyType Type { get; }
         public int NumberOfConnectedProperties => m_connectedProperties.Count;
 
-        public IList<AssetProperty> GetAllConnectedProperties() => new List<AssetProperty>(m_connectedProperties);
-
         public AssetProperty GetConnectedProperty(int index) => m_connectedProperties[index];
-
-        public Asset GetSingleConnectedAsset() => m_connectedProperties.OfType<Asset>().FirstOrDefault();
 
         public void AddConnectedProperty(AssetProperty property)
         {
@@ -53,13 +35,9 @@ namespace Autodesk.Revit.DB.Visual
         private readonly List<AssetProperty> m_properties = new List<AssetProperty>();
 
         public Asset(string name)
-            : base(name, AssetPropertyType.Asset)
+            : base(name)
         {
         }
-
-        public int Size => m_properties.Count;
-
-        public AssetProperty this[int index] => m_properties[index];
 
         public AssetProperty FindByName(string name) => m_properties.FirstOrDefault(p => p.Name == name);
 
@@ -72,7 +50,7 @@ namespace Autodesk.Revit.DB.Visual
     public class AssetPropertyString : AssetProperty
     {
         public AssetPropertyString(string name, string value)
-            : base(name, AssetPropertyType.String)
+            : base(name)
         {
             Value = value;
         }
@@ -83,7 +61,7 @@ namespace Autodesk.Revit.DB.Visual
     public class AssetPropertyDouble : AssetProperty
     {
         public AssetPropertyDouble(string name, double value)
-            : base(name, AssetPropertyType.Double1)
+            : base(name)
         {
             Value = value;
         }
@@ -97,15 +75,11 @@ namespace Autodesk.Revit.DB.Visual
         private readonly double[] m_values;
 
         public AssetPropertyDoubleArray4d(string name, double value0, double value1, double value2, double value3)
-            : base(name, AssetPropertyType.Double4)
+            : base(name)
         {
             m_values = new[] { value0, value1, value2, value3 };
         }
 
         public IList<double> GetValueAsDoubles() => new List<double>(m_values);
-
-        public Color GetValueAsColor() => new Color(ToByte(m_values[0]), ToByte(m_values[1]), ToByte(m_values[2]));
-
-        private static byte ToByte(double value) => (byte)Math.Round(Math.Max(0.0, Math.Min(1.0, value)) * 255.0);
     }
 }

@@ -85,14 +85,10 @@ namespace ExtractorToolkitInterop
     {
         public GeometryNodeMessage(GeometryNodeMessageType type, int code, string nodeId, string message)
         {
-            Type = type;
-            Code = code;
             NodeId = nodeId;
             Message = message;
         }
 
-        public GeometryNodeMessageType Type { get; }
-        public int Code { get; }
         public string NodeId { get; }
         public string Message { get; }
     }
@@ -128,9 +124,7 @@ namespace Autodesk.ExtractorUtility.Log
         // Measures the time spent inside one named block; the stand-in keeps no totals.
         public sealed class Accumulator : IDisposable
         {
-            public Accumulator(string name) { Name = name; }
-
-            public string Name { get; }
+            public Accumulator(string name) { }
 
             public void Dispose() { }
         }

@@ -42,7 +42,6 @@ namespace
     {
         std::string name;
         uint64_t dbId = 0;
-        bool visible = true;
         bool hasTransform = false;
         float transform[12] = {};          // basis X, Y, Z and translation
         std::vector<std::string> geometry; // names of the geometries the node draws
@@ -193,7 +192,6 @@ namespace
     void write_node(const TreeNode& node, std::string& out)
     {
         out += "{\"name\":" + lmv_json_string(node.name) + ",\"dbId\":" + std::to_string(node.dbId);
-        out += std::string(",\"visible\":") + (node.visible ? "true" : "false");
         if (node.hasTransform)
             out += ",\"transform\":" + numbers(node.transform, 12);
         out += ",\"geometry\":[";

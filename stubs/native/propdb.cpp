@@ -2,7 +2,7 @@
 // natives. A database keeps attributes, values, entities (with their external ids) and each
 // entity's attribute/value pairs; a property table bound to it is the writer that adds them. The
 // database is written as JSON into its folder when it is committed (IsDatabaseDirty) or destroyed:
-//   objects_attrs.json  [null, {"name","category","type","unit","flags"}, ...]  by attribute id
+//   objects_attrs.json  [null, {"name","category","type","flags"}, ...]  by attribute id
 //   objects_vals.json   [null, value, ...]                                       by value id
 //   objects_ids.json    ["", externalId, ...]                                    by entity id
 //   objects_avs.json    [attrId, valueId, attrId, valueId, ...]                  all pairs in entity order
@@ -84,7 +84,7 @@ namespace
         {
             const Attribute& a = db.attributes[i];
             attrs += ",\n{\"name\":" + lmv_json_string(a.name) + ",\"category\":" + lmv_json_string(a.category) +
-                     ",\"type\":" + std::to_string(a.type) + ",\"unit\":\"\",\"flags\":" + std::to_string(a.flags) + "}";
+                     ",\"type\":" + std::to_string(a.type) + ",\"flags\":" + std::to_string(a.flags) + "}";
         }
         std::string vals = "[";
         for (size_t i = 0; i < db.values.size(); ++i)
