@@ -217,7 +217,7 @@ namespace RVT2LMV.Tests
             var chairs = new[] { 108.0, 108.0, 102.0, 102.0 }.Select(x => AddBox(doc, box, x)).ToList();
             var site = new Document("/models/site.rvt");
             var siteBox = Symbol(site, "Box");
-            chairs.AddRange(new[] { 8.0, 8.0 }.Select(x => AddBox(site, siteBox, x)).ToList());
+            chairs.AddRange(new[] { 8.0, 8.0 }.Select(x => AddBox(site, siteBox, x)));
             Add(doc, new RevitLinkInstance(site, Transform.CreateTranslation(P(100, 0, 0))) { Name = "Site" });
             var nested = Add(doc, new Element { Name = "Nested" }, Triangle(3),
                 new InstanceNode(outer.Id, Transform.Identity) { Children = { Instance(box, P(105, 5, 5), Triangle(1)) } });

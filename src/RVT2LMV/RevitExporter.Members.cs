@@ -473,7 +473,7 @@ namespace RVT2LMV
                             if ((i & bit) != 0 || corners[i].DistanceTo(corners[i | bit]) < 1e-9)
                                 continue;
                             XYZ hit = Module1.IntersectPlaneLine(plane, Line.CreateBound(corners[i], corners[i | bit]));
-                            if (hit != null && IsPointOnFace(faceBox, hit, dim))
+                            if (hit != null && IsPointInBox(faceBox, hit, dim))
                                 return true;
                         }
                     }
@@ -483,29 +483,17 @@ namespace RVT2LMV
         }
 
         /// <summary>
-        /// Whether a point of a face's plane lies inside the face: within the box on the other two axes.
+        /// Whether the point lies within the box on every axis but skippedAxis: for a point of a
+        /// face's plane (skippedAxis the face's axis), whether it lies inside the face.
         /// </summary>
-        private static bool IsPointOnFace(BoundingBoxXYZ box, XYZ point, int dim)
+        private static bool IsPointInBox(BoundingBoxXYZ box, XYZ point, int skippedAxis = -1)
         {
             XYZ local = box.Transform.Inverse.OfPoint(point);
             XYZ min = box.get_Bounds(0);
             XYZ max = box.get_Bounds(1);
             for (int axis = 0; axis < 3; axis++)
             {
-                if (axis != dim && (local[axis] < min[axis] - 1e-9 || local[axis] > max[axis] + 1e-9))
-                    return false;
-            }
-            return true;
-        }
-
-        private static bool IsPointInBox(BoundingBoxXYZ box, XYZ point)
-        {
-            XYZ local = box.Transform.Inverse.OfPoint(point);
-            XYZ min = box.get_Bounds(0);
-            XYZ max = box.get_Bounds(1);
-            for (int axis = 0; axis < 3; axis++)
-            {
-                if (local[axis] < min[axis] - 1e-9 || local[axis] > max[axis] + 1e-9)
+                if (axis != skippedAxis && (local[axis] < min[axis] - 1e-9 || local[axis] > max[axis] + 1e-9))
                     return false;
             }
             return true;
