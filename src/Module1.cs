@@ -1990,14 +1990,14 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Equality is checked first. After that, two colours match only when both are non-null and
-	/// valid and their red, green and blue components are the same. An invalid colour never matches
-	/// a different instance here.
+	/// Equality is checked first when the first colour is non-null. After that, two colours match
+	/// only when both are non-null and valid and their red, green and blue components are the
+	/// same. An invalid colour never matches a different instance here.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool ColorsEqual(Color color1, Color color2)
 	{
-		if (color1.Equals(color2))
+		if ((object)color1 != null && color1.Equals(color2))
 		{
 			return true;
 		}

@@ -184,5 +184,33 @@ namespace RVT2LMV.Tests
                 Assert.Equal(new[] { db.Id(DbEntityIdGenerator.GenerateDbEntityId(link, beam)).ToString() }, db.Values(frameId, "instanceof_objid"));
             }
         }
+
+        // A linked copy of the host shares its UniqueIds (the stand-in takes them from the path)
+        // and lists each nested child before its parent: every level is written under the
+        // link's key, with its parent.
+        [Fact]
+        public void LinkedCopyOfTheHostKeepsEveryNestedLevel()
+        {
+            FamilyInstance[] Model(Document d)
+            {
+                var symbol = AddSymbol(d, "Truss", "T1");
+                var levels = new[] { "Brace", "Frame", "Truss" }.Select(n => d.AddElement(new FamilyInstance { Name = n, Symbol = symbol })).ToArray();
+                levels[1].AddSubComponent(levels[0]);
+                levels[2].AddSubComponent(levels[1]);
+                return levels;
+            }
+            var doc = new Document("/models/tower.rvt");
+            Model(doc);
+            var copy = new Document("/models/tower.rvt");
+            var linked = Model(copy);
+            var link = doc.AddElement(new RevitLinkInstance(copy, Transform.Identity));
+
+            var db = Build(doc);
+
+            long[] ids = linked.Select(l => db.Id(DbEntityIdGenerator.GenerateDbEntityId(link, l))).ToArray();
+            Assert.True(ids.All(id => id > 0));
+            Assert.Equal(new[] { ids[1].ToString() }, db.Values(ids[0], "parent"));
+            Assert.Equal(new[] { ids[2].ToString() }, db.Values(ids[1], "parent"));
+        }
     }
 }

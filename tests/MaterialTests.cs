@@ -103,6 +103,8 @@ namespace RVT2LMV.Tests
                 "polyline -1|1.00,1.00,1.00|1.00|",
                 "polyline -2000013|0.00,0.50,0.00|1.00|",
             }, Export(view, true, out _));
+            // An override without a colour matches no other override.
+            Assert.False(new ColorSettings(null, 0) == new ColorSettings(new Color(255, 255, 0), 0));
 
             var doc2 = new Document(@"C:\models\assets.rvt");
             var view2 = doc2.AddElement(new View3D());

@@ -257,6 +257,12 @@ namespace RVT2LMV.Tests
             Assert.Equal(geometry[0], geometry[1]);
             Assert.Equal(new double[] { 0, 0, 0, 1, 0, 0, 0, 1, 0 }, Package.Numbers(package.Geometry[geometry[0].Single()].Element("vertices")));
             Assert.Single(package.Geometry);
+
+            // Disposing a sub-instance leaves its parent whole.
+            var parent = new InstanceGeometry(desk.Id.IntegerValue);
+            parent.AddSubInstance(new InstanceGeometry(0));
+            parent.SubInstances[0].Dispose();
+            Assert.Equal(1, parent.SubInstanceCount);
         }
 
         // Rebar drawn solid in a fine view comes out as its centrelines; its meshes are left out.

@@ -132,12 +132,12 @@ namespace RVT2LMV
         {
             // Elements already in the database are skipped, so reaching the same element again
             // through a parent lookup adds nothing twice.
-            if (IsPropertiesAlreadyAdded(elem.UniqueId))
+            if (IsPropertiesAlreadyAdded(elem))
                 return;
 
-            // Only nested children in a non-linked document go through the parent lookup; all
-            // others are written with parent id 0.
-            if (m_childParentMap.ContainsKey(elem.Id) && !doc.IsLinked)
+            // Nested children go through the parent lookup; all others are written with parent
+            // id 0.
+            if (m_childParentMap.ContainsKey(elem.Id))
                 AddNestedFamilyToDB(doc, elem, isLinkPrototypeDocument);
             else
                 AddElementToDB(doc, elem, 0L, isLinkPrototypeDocument);

@@ -69,7 +69,7 @@ namespace RVT2LMV
             }
             if (m_SpatialMesh is IDisposable)
                 (m_SpatialMesh as IDisposable).Dispose();
-            m_parentGeometry?.Dispose();
+            m_parentGeometry = null;
         }
 
         public UInt32 InstanceId

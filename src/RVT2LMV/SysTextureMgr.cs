@@ -187,6 +187,7 @@ namespace RVT2LMV
         string materialLibKey = getMaterialLibraryRegistryKey();
         string strValue = textureLib.GetValue(materialLibKey) as string;
         _systemTexturePath = strValue;
+        textureLib.Close();
       }
 
       string commaSeparatedAdditionalRenderPaths = getAdditionalRenderAppPaths();
