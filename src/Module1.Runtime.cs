@@ -6,16 +6,16 @@ using e;
 using std;
 using UTF8String = autodesk.cloudplatform.core.@string.UTF8String;
 
-// Module1's runtime helpers that the decompiled file calls but lacks, in their plainest working
-// form. None of them is on a job's path except the node stack, yk (through ReleaseBuffer) and the
-// text helpers at the end, which the exporter, the materials and the database share.
+// Module1's runtime helpers that the rest of Module1 calls, in their plainest working form. None
+// of them is on a job's path except the node stack, ClearBufferBlock (through ReleaseBuffer) and
+// the text helpers at the end, which the exporter, the materials and the database share.
 internal partial class Module1
 {
 	internal static bool ra;
-	internal static int rb;
-	internal static bool rd;
+	internal static int DomainCount;
+	internal static bool NativeInitialized;
 	internal static bool rg;
-	internal static bool qy;
+	internal static bool ExitPending;
 	internal unsafe static delegate*<void>* __onexitbegin_m;
 	internal unsafe static delegate*<void>* __onexitend_m;
 	internal static ulong __exit_list_size_m;
@@ -55,59 +55,59 @@ internal partial class Module1
 	}
 
 	// An allocation whose byte size would overflow.
-	internal static void su()
+	internal static void ThrowArrayTooLarge()
 	{
 		throw new OverflowException("The requested array is too large.");
 	}
 
-	internal unsafe static void* wx(ulong size)
+	internal unsafe static void* AllocateLargeBlock(ulong size)
 	{
 		return AllocateBlock(size);
 	}
 
-	internal unsafe static cc* ut(cm* a) => AllocateNodeArray(a, 1);
+	internal unsafe static VectorNode* AllocateVectorNode(VectorNodeAllocator* a) => AllocateNodeArray(a, 1);
 
-	internal unsafe static ce* uu(cn* a) => AllocateValueArray(a, 1);
+	internal unsafe static DequeValue* AllocateDequeValue(DequeValueAllocator* a) => AllocateValueArray(a, 1);
 
-	internal unsafe static ci* uw(cp* a) => AllocateMapNodes(a, 1);
+	internal unsafe static MapNode* AllocateMapNode(MapNodeAllocator* a) => AllocateMapNodes(a, 1);
 
 	// Each storage holds its block in the first field: it is freed and the field cleared.
-	internal unsafe static void vx(cw* a) => FreeFirstField(a);
+	internal unsafe static void FreeNodeBlock(NodeStorageBlock* a) => FreeFirstField(a);
 
-	internal unsafe static void vy(cy* a) => FreeFirstField(a);
+	internal unsafe static void FreeValueBlock(ValueStorageBlock* a) => FreeFirstField(a);
 
-	internal unsafe static void vz(da* a) => FreeFirstField(a);
+	internal unsafe static void FreeSetBlock(SetStorageBlock* a) => FreeFirstField(a);
 
-	internal unsafe static void wa(dd* a) => FreeFirstField(a);
+	internal unsafe static void FreeMapBlock(MapStorageBlock* a) => FreeFirstField(a);
 
-	internal unsafe static void xs(eb* a) => FreeFirstField(a);
+	internal unsafe static void FreeContainerBlock(Container* a) => FreeFirstField(a);
 
-	internal unsafe static void yo(ei* a) => FreeFirstField(a);
+	internal unsafe static void FreeIteratorBlock(IteratorBaseBlock* a) => FreeFirstField(a);
 
-	internal unsafe static void acv(gm* a) => FreeFirstField(a);
+	internal unsafe static void FreeVectorBlock(VectorStorageBlock* a) => FreeFirstField(a);
 
-	internal unsafe static void acw(go* a) => FreeFirstField(a);
+	internal unsafe static void FreeListBlock(ListStorageBlock* a) => FreeFirstField(a);
 
-	internal unsafe static void acx(gq* a) => FreeFirstField(a);
+	internal unsafe static void FreeQueueBlock(QueueStorageBlock* a) => FreeFirstField(a);
 
-	internal unsafe static void abl(fv* a, ge* allocator) => FreeFirstField(a);
+	internal unsafe static void FreeCountedBlock(CountedStorageBlock* a, AbstractNodeAllocator* allocator) => FreeFirstField(a);
 
-	internal unsafe static void abo(fx* a, gf* allocator) => FreeFirstField(a);
+	internal unsafe static void FreeOffsetBlock(OffsetStorageBlock* a, OffsetNodeAllocator* allocator) => FreeFirstField(a);
 
-	internal unsafe static void abs(fz* a, gg* allocator) => FreeFirstField(a);
+	internal unsafe static void FreeAbstractBlock(AbstractStorageBlock* a, CountedNodeAllocator* allocator) => FreeFirstField(a);
 
-	internal unsafe static void aax(fn* a) => *(long*)a = 0L;
+	internal unsafe static void ResetPropertyRange(PropertyRange* a) => *(long*)a = 0L;
 
-	internal unsafe static void aay(fq* a) => *(long*)a = 0L;
+	internal unsafe static void ResetPropertyTable(PropertyTableData* a) => *(long*)a = 0L;
 
 	// No iterator is ever registered with a proxy, so none has to be orphaned.
-	internal unsafe static void zc(eq* a)
+	internal unsafe static void OrphanIterators(ProxyContainer* a)
 	{
 	}
 
 	// The 24-byte block of a buffer holds no owned nodes of its own; it is cleared before the
 	// caller frees it.
-	internal unsafe static void yk(ee* a, nint block)
+	internal unsafe static void ClearBufferBlock(BufferSlotAllocator* a, nint block)
 	{
 		if (block != 0)
 			ZeroMemory((void*)block, 24);
@@ -124,42 +124,42 @@ internal partial class Module1
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl)]
 	internal unsafe static extern sbyte* print(cJSON* item, int depth, int format);
 
-	internal static void aeo()
+	internal static void MarkNativeStartupInitialized()
 	{
 		__scrt_current_native_startup_state = __scrt_native_startup_state.__scrt_native_startup_initialized;
 	}
 
-	internal unsafe static void afc(LanguageSupport* a)
+	internal unsafe static void SetUpLanguageSupport(LanguageSupport* a)
 	{
 		InitLanguageSupport(a);
 		RegisterUnloadEvents(a);
 	}
 
-	internal static void aff()
+	internal static void RunModuleExitCallback()
 	{
 		_exit_callback();
 	}
 
-	internal unsafe static void afs(object value)
+	internal unsafe static void AllocateManagedHandle(object value)
 	{
 		ManagedHandle = (void*)GCHandle.ToIntPtr(GCHandle.Alloc(value));
 	}
 
-	internal unsafe static object aft()
+	internal unsafe static object GetManagedHandleTarget()
 	{
 		return ManagedHandle == null ? null : GCHandle.FromIntPtr(new IntPtr(ManagedHandle)).Target;
 	}
 
-	internal unsafe static void afu()
+	internal unsafe static void FreeManagedHandle()
 	{
 		if (ManagedHandle != null)
 			GCHandle.FromIntPtr(new IntPtr(ManagedHandle)).Free();
 		ManagedHandle = null;
 	}
 
-	internal static bool aek() => StartupComplete;
+	internal static bool IsStartupComplete() => StartupComplete;
 
-	internal static bool ael() => ExitHandlerCount != 0;
+	internal static bool HasExitHandlers() => ExitHandlerCount != 0;
 
 	internal unsafe static void _app_exit_callback()
 	{

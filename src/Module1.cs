@@ -482,9 +482,9 @@ internal partial class Module1
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern math.cb* CreateAffineTransform
+	internal unsafe static extern math.AffineMatrix* CreateAffineTransform
 		(
-			math.cb* p0,
+			math.AffineMatrix* p0,
 			float p1,
 			float p2,
 			float p3,
@@ -499,47 +499,47 @@ internal partial class Module1
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern void ReleaseVector(math.bi* p0);
+	internal unsafe static extern void ReleaseVector(math.Point3d* p0);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern math.bi* AddVectors(math.bi* p0, math.bi* p1);
+	internal unsafe static extern math.Point3d* AddVectors(math.Point3d* p0, math.Point3d* p1);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern math.bi* SetVectorValues(math.bi* p0, double p1, double p2, double p3);
+	internal unsafe static extern math.Point3d* SetVectorValues(math.Point3d* p0, double p1, double p2, double p3);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern void ReleasePlane(math.bh* p0);
+	internal unsafe static extern void ReleasePoint(math.Point3f* p0);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern math.bh* SetPlaneNormal(math.bh* p0, float p1, float p2, float p3);
+	internal unsafe static extern math.Point3f* SetPointValues(math.Point3f* p0, float p1, float p2, float p3);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern void ReleaseBox(math.er* p0);
+	internal unsafe static extern void ReleaseBox(math.Box3f* p0);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern math.er* SetBoxExtents(math.er* p0, float p1, float p2, float p3);
+	internal unsafe static extern math.Box3f* SetBoxExtents(math.Box3f* p0, float p1, float p2, float p3);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern void ReleaseRay(math.bg* p0);
+	internal unsafe static extern void ReleaseRay(math.Ray* p0);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern math.bg* SetRayDirection(math.bg* p0, double p1, double p2, double p3);
+	internal unsafe static extern math.Ray* SetRayDirection(math.Ray* p0, double p1, double p2, double p3);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
@@ -579,17 +579,17 @@ internal partial class Module1
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern float GetQuaternionX(math.cq* p0);
+	internal unsafe static extern float GetQuaternionX(math.Quaternion* p0);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern float GetQuaternionY(math.cq* p0);
+	internal unsafe static extern float GetQuaternionY(math.Quaternion* p0);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern float GetQuaternionZ(math.cq* p0);
+	internal unsafe static extern float GetQuaternionZ(math.Quaternion* p0);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
@@ -600,7 +600,7 @@ internal partial class Module1
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern math.IAffineTransform* CreateAffineFromRay
-		(math.cb* p0, math.bg* p1, float p2);
+		(math.AffineMatrix* p0, math.Ray* p1, float p2);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
@@ -644,7 +644,7 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static extern bool WriteGeometryNode
-		(GeometryWriterStream* p0, ez* p1, [MarshalAs(UnmanagedType.U1)] bool p2);
+		(GeometryWriterStream* p0, GeometryEntry* p1, [MarshalAs(UnmanagedType.U1)] bool p2);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
@@ -664,7 +664,7 @@ internal partial class Module1
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static extern bool EndGeometryNode(GeometryWriterStream* p0, ez* p1);
+	internal unsafe static extern bool EndGeometryNode(GeometryWriterStream* p0, GeometryEntry* p1);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
@@ -752,17 +752,17 @@ internal partial class Module1
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern void SetCameraPosition(CameraDefinition* p0, math.bh* p1);
+	internal unsafe static extern void SetCameraPosition(CameraDefinition* p0, math.Point3f* p1);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern void SetCameraTarget(CameraDefinition* p0, math.bh* p1);
+	internal unsafe static extern void SetCameraTarget(CameraDefinition* p0, math.Point3f* p1);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern void SetCameraBounds(CameraDefinition* p0, math.er* p1);
+	internal unsafe static extern void SetCameraBounds(CameraDefinition* p0, math.Box3f* p1);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
@@ -839,38 +839,38 @@ internal partial class Module1
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern ez* CreateNodeEntry(ez* p0);
+	internal unsafe static extern GeometryEntry* CreateNodeEntry(GeometryEntry* p0);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern ez* CreateNodeWithBounds(ez* p0, math.bh* p1, math.bh* p2);
+	internal unsafe static extern GeometryEntry* CreateNodeWithBounds(GeometryEntry* p0, math.Point3f* p1, math.Point3f* p2);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern void ReleaseNodeEntry(ez* p0);
+	internal unsafe static extern void ReleaseNodeEntry(GeometryEntry* p0);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern math.bh* GetNodeMin(ez* p0);
+	internal unsafe static extern math.Point3f* GetNodeMin(GeometryEntry* p0);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern math.bh* GetNodeMax(ez* p0);
+	internal unsafe static extern math.Point3f* GetNodeMax(GeometryEntry* p0);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern ez* TransformNodeEntry
-		(ez* p0, ez* p1, math.IAffineTransform* p2);
+	internal unsafe static extern GeometryEntry* TransformNodeEntry
+		(GeometryEntry* p0, GeometryEntry* p1, math.IAffineTransform* p2);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern ez* MergeNodeEntries(ez* p0, ez* p1);
+	internal unsafe static extern GeometryEntry* MergeNodeEntries(GeometryEntry* p0, GeometryEntry* p1);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
@@ -886,17 +886,17 @@ internal partial class Module1
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern void SetMetadataBounds(Metadata* p0, math.er* p1);
+	internal unsafe static extern void SetMetadataBounds(Metadata* p0, math.Box3f* p1);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern void SetMetadataExtents(Metadata* p0, math.er* p1);
+	internal unsafe static extern void SetMetadataExtents(Metadata* p0, math.Box3f* p1);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern void SetMetadataOrigin(Metadata* p0, math.er* p1);
+	internal unsafe static extern void SetMetadataOrigin(Metadata* p0, math.Box3f* p1);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
@@ -908,13 +908,13 @@ internal partial class Module1
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void SetMetadataRange
-		(Metadata* p0, math.bi* p1, math.bi* p2);
+		(Metadata* p0, math.Point3d* p1, math.Point3d* p2);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void SetMetadataVectorName
-		(Metadata* p0, math.bi* p1, UTF8String* p2);
+		(Metadata* p0, math.Point3d* p1, UTF8String* p2);
 
 	[DllImport("lmvnative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
@@ -1288,44 +1288,44 @@ internal partial class Module1
 		return a;
 	}
 
-	internal unsafe static void ReleaseStringBuffer(bl* a)
+	internal unsafe static void ReleaseStringBuffer(StringBuffer* a)
 	{
 		ReleaseStringHandle((core.@string.UTF8String*)a);
 	}
 
-	internal unsafe static void ReleaseIterator(ck* a)
+	internal unsafe static void ReleaseIterator(Iterator* a)
 	{
 	}
 
 	/// <summary>
 	/// Only the node pointer is stored. The list argument is ignored.
 	/// </summary>
-	internal unsafe static bo* InitListNode(bo* a, ci* _Pnode, cj* _Plist)
+	internal unsafe static MapNodeIterator* InitListNode(MapNodeIterator* a, MapNode* _Pnode, MapNodeList* _Plist)
 	{
 		*(long*)a = (long)_Pnode;
 		return a;
 	}
 
-	internal unsafe static void ReleaseBlockType(cl._Bxty* a)
+	internal unsafe static void ReleaseBlockType(StringStorage._Bxty* a)
 	{
 	}
 
-	internal unsafe static void InitVectorHeader(bs* a)
+	internal unsafe static void InitVectorHeader(VectorHeader* a)
 	{
-		*(long*)a = (long)ut((cm*)a);
+		*(long*)a = (long)AllocateVectorNode((VectorNodeAllocator*)a);
 	}
 
-	internal unsafe static void InitDequeHeader(bt* a)
+	internal unsafe static void InitDequeHeader(DequeHeader* a)
 	{
-		*(long*)a = (long)uu((cn*)a);
+		*(long*)a = (long)AllocateDequeValue((DequeValueAllocator*)a);
 	}
 
-	internal unsafe static void InitMapHeader(bw* a)
+	internal unsafe static void InitMapHeader(MapHeader* a)
 	{
-		*(long*)a = (long)uw((cp*)a);
+		*(long*)a = (long)AllocateMapNode((MapNodeAllocator*)a);
 	}
 
-	internal unsafe static ulong GetMaxSize(aq* a)
+	internal unsafe static ulong GetMaxSize(DefaultAllocator* a)
 	{
 		// This is long.MaxValue. It is the size limit reported for this allocator type.
 		return 9223372036854775807uL;
@@ -1336,17 +1336,17 @@ internal partial class Module1
 	/// the largest count whose byte size still fits in a ulong. Here that is ulong.MaxValue / 64 =
 	/// 288230376151711743, so any count above it would overflow _Count * 64.
 	/// </summary>
-	internal unsafe static cc* AllocateNodeArray(cm* a, ulong _Count)
+	internal unsafe static VectorNode* AllocateNodeArray(VectorNodeAllocator* a, ulong _Count)
 	{
 		if (_Count > 288230376151711743L)
 		{
-			su();
+			ThrowArrayTooLarge();
 		}
 		ulong num = _Count * 64;
 		void* value;
-		// Requests below 4096 bytes go to AllocateBlock, and larger ones go through wx. A count of
-		// zero allocates nothing and returns null, so callers must accept a null array for an
-		// empty request.
+		// Requests below 4096 bytes go to AllocateBlock, and larger ones go through
+		// AllocateLargeBlock. A count of zero allocates nothing and returns null, so callers must
+		// accept a null array for an empty request.
 		if (num < 4096)
 		{
 			if (num != 0)
@@ -1360,16 +1360,16 @@ internal partial class Module1
 		}
 		else
 		{
-			value = wx(num);
+			value = AllocateLargeBlock(num);
 		}
-		return (cc*)(nint)value;
+		return (VectorNode*)(nint)value;
 	}
 
-	internal unsafe static ce* AllocateValueArray(cn* a, ulong _Count)
+	internal unsafe static DequeValue* AllocateValueArray(DequeValueAllocator* a, ulong _Count)
 	{
 		if (_Count > 288230376151711743L)
 		{
-			su();
+			ThrowArrayTooLarge();
 		}
 		ulong num = _Count * 64;
 		void* value;
@@ -1386,18 +1386,18 @@ internal partial class Module1
 		}
 		else
 		{
-			value = wx(num);
+			value = AllocateLargeBlock(num);
 		}
-		return (ce*)(nint)value;
+		return (DequeValue*)(nint)value;
 	}
 
-	internal unsafe static cg* AllocateSetNodes(co* a, ulong _Count)
+	internal unsafe static SetNode* AllocateSetNodes(SetNodeAllocator* a, ulong _Count)
 	{
 		// The element size here is 72 bytes, so the limit is ulong.MaxValue / 72 =
 		// 256204778801521550.
 		if (_Count > 256204778801521550L)
 		{
-			su();
+			ThrowArrayTooLarge();
 		}
 		ulong num = _Count * 72;
 		void* value;
@@ -1414,18 +1414,18 @@ internal partial class Module1
 		}
 		else
 		{
-			value = wx(num);
+			value = AllocateLargeBlock(num);
 		}
-		return (cg*)(nint)value;
+		return (SetNode*)(nint)value;
 	}
 
-	internal unsafe static ci* AllocateMapNodes(cp* a, ulong _Count)
+	internal unsafe static MapNode* AllocateMapNodes(MapNodeAllocator* a, ulong _Count)
 	{
 		// The element size here is 88 bytes, so the limit is ulong.MaxValue / 88 =
 		// 209622091746699450.
 		if (_Count > 209622091746699450L)
 		{
-			su();
+			ThrowArrayTooLarge();
 		}
 		ulong num = _Count * 88;
 		void* value;
@@ -1442,16 +1442,16 @@ internal partial class Module1
 		}
 		else
 		{
-			value = wx(num);
+			value = AllocateLargeBlock(num);
 		}
-		return (ci*)(nint)value;
+		return (MapNode*)(nint)value;
 	}
 
-	internal unsafe static ca* AllocateListNodes(bz* a, ulong _Count)
+	internal unsafe static ListNode* AllocateListNodes(ListNodeAllocator* a, ulong _Count)
 	{
 		if (_Count > 288230376151711743L)
 		{
-			su();
+			ThrowArrayTooLarge();
 		}
 		ulong num = _Count * 64;
 		void* value;
@@ -1468,53 +1468,53 @@ internal partial class Module1
 		}
 		else
 		{
-			value = wx(num);
+			value = AllocateLargeBlock(num);
 		}
-		return (ca*)(nint)value;
+		return (ListNode*)(nint)value;
 	}
 
-	internal unsafe static void ReleaseNodeStorage(de* a)
+	internal unsafe static void ReleaseNodeStorage(NodeStorage* a)
 	{
-		vx((cw*)a);
+		FreeNodeBlock((NodeStorageBlock*)a);
 	}
 
-	internal unsafe static void ReleaseValueStorage(df* a)
+	internal unsafe static void ReleaseValueStorage(ValueStorage* a)
 	{
-		vy((cy*)a);
+		FreeValueBlock((ValueStorageBlock*)a);
 	}
 
-	internal unsafe static void ReleaseSetStorage(dg* a)
+	internal unsafe static void ReleaseSetStorage(SetStorage* a)
 	{
-		vz((da*)a);
+		FreeSetBlock((SetStorageBlock*)a);
 	}
 
-	internal unsafe static void ReleaseMapStorage(dh* a)
+	internal unsafe static void ReleaseMapStorage(MapStorage* a)
 	{
-		wa((dd*)a);
+		FreeMapBlock((MapStorageBlock*)a);
 	}
 
-	internal unsafe static void ResetContainer(eb* a)
+	internal unsafe static void ResetContainer(Container* a)
 	{
-		xs(a);
+		FreeContainerBlock(a);
 	}
 
 	/// <summary>
-	/// The first field holds a pointer to a 24-byte block. That block is handed to yk first and
-	/// freed afterwards, so the delete must stay after the yk call.
+	/// The first field holds a pointer to a 24-byte block. That block is handed to ClearBufferBlock
+	/// first and freed afterwards, so the delete must stay after the ClearBufferBlock call.
 	/// </summary>
-	internal unsafe static void ReleaseBuffer(ec* a)
+	internal unsafe static void ReleaseBuffer(AssetCache* a)
 	{
-		yk((ee*)a, (nint)(*(long*)a));
+		ClearBufferBlock((BufferSlotAllocator*)a, (nint)(*(long*)a));
 		delete((void*)(nint)(*(long*)a), 24);
 	}
 
-	internal unsafe static ed* AllocateBufferSlots(ee* a, ulong _Count)
+	internal unsafe static BufferSlot* AllocateBufferSlots(BufferSlotAllocator* a, ulong _Count)
 	{
 		// The element size here is 24 bytes, so the limit is ulong.MaxValue / 24 =
 		// 768614336404564650.
 		if (_Count > 768614336404564650L)
 		{
-			su();
+			ThrowArrayTooLarge();
 		}
 		ulong num = _Count * 24;
 		void* value;
@@ -1531,14 +1531,14 @@ internal partial class Module1
 		}
 		else
 		{
-			value = wx(num);
+			value = AllocateLargeBlock(num);
 		}
-		return (ed*)(nint)value;
+		return (BufferSlot*)(nint)value;
 	}
 
-	internal unsafe static void ReleaseIteratorBase(eh* a)
+	internal unsafe static void ReleaseIteratorBase(IteratorBase* a)
 	{
-		yo((ei*)a);
+		FreeIteratorBlock((IteratorBaseBlock*)a);
 	}
 
 	/// <summary>
@@ -1670,21 +1670,21 @@ internal partial class Module1
 	/// The proxy pointer is read and the field is zeroed before the 16-byte proxy is deleted, so
 	/// the container is never left pointing at freed memory.
 	/// </summary>
-	internal unsafe static void ReleaseProxyContainer(eq* a)
+	internal unsafe static void ReleaseProxyContainer(ProxyContainer* a)
 	{
-		zc(a);
+		OrphanIterators(a);
 		var proxy = (_Container_proxy*)(nint)(*(long*)a);
 		*(long*)a = 0L;
 		delete((void*)proxy, 16);
 	}
 
-	internal unsafe static _Container_proxy* AllocateProxyArray(ew* a, ulong _Count)
+	internal unsafe static _Container_proxy* AllocateProxyArray(ProxyAllocator* a, ulong _Count)
 	{
 		// The element size here is 16 bytes, so the limit is ulong.MaxValue / 16 =
 		// 1152921504606846975.
 		if (_Count > 1152921504606846975L)
 		{
-			su();
+			ThrowArrayTooLarge();
 		}
 		ulong num = _Count * 16;
 		void* value;
@@ -1701,18 +1701,18 @@ internal partial class Module1
 		}
 		else
 		{
-			value = wx(num);
+			value = AllocateLargeBlock(num);
 		}
 		return (_Container_proxy*)(nint)value;
 	}
 
-	internal unsafe static InstanceTreeNode** AllocateInstanceNodePointers(es* a, ulong _Count)
+	internal unsafe static InstanceTreeNode** AllocateInstanceNodePointers(InstanceNodePointerAllocator* a, ulong _Count)
 	{
 		// This array holds 8-byte pointers, so the limit is ulong.MaxValue / 8 =
 		// 2305843009213693951.
 		if (_Count > 2305843009213693951L)
 		{
-			su();
+			ThrowArrayTooLarge();
 		}
 		ulong num = _Count * 8;
 		void* value;
@@ -1729,16 +1729,16 @@ internal partial class Module1
 		}
 		else
 		{
-			value = wx(num);
+			value = AllocateLargeBlock(num);
 		}
 		return (InstanceTreeNode**)(nint)value;
 	}
 
-	internal unsafe static InstanceTreeNode*** AllocateInstanceNodeMatrix(eu* a, ulong _Count)
+	internal unsafe static InstanceTreeNode*** AllocateInstanceNodeMatrix(InstanceNodeMatrixAllocator* a, ulong _Count)
 	{
 		if (_Count > 2305843009213693951L)
 		{
-			su();
+			ThrowArrayTooLarge();
 		}
 		ulong num = _Count * 8;
 		void* value;
@@ -1755,47 +1755,47 @@ internal partial class Module1
 		}
 		else
 		{
-			value = wx(num);
+			value = AllocateLargeBlock(num);
 		}
 		return (InstanceTreeNode***)(nint)value;
 	}
 
-	internal unsafe static void ReleaseAbstractStorage(fg* a)
+	internal unsafe static void ReleaseAbstractStorage(AbstractStorage* a)
 	{
-		abs((fz*)a, (gg*)a);
+		FreeAbstractBlock((AbstractStorageBlock*)a, (CountedNodeAllocator*)a);
 	}
 
-	internal unsafe static void ReleaseOffsetStorage(fh* a)
+	internal unsafe static void ReleaseOffsetStorage(OffsetStorage* a)
 	{
-		abo((fx*)a, (gf*)a);
+		FreeOffsetBlock((OffsetStorageBlock*)a, (OffsetNodeAllocator*)a);
 	}
 
-	internal unsafe static void ReleaseCountedStorage(fi* a)
+	internal unsafe static void ReleaseCountedStorage(CountedStorage* a)
 	{
-		abl((fv*)a, (ge*)a);
+		FreeCountedBlock((CountedStorageBlock*)a, (AbstractNodeAllocator*)a);
 	}
 
-	internal unsafe static void ClearPropertyRange(fn* a)
+	internal unsafe static void ClearPropertyRange(PropertyRange* a)
 	{
-		aax(a);
+		ResetPropertyRange(a);
 	}
 
-	internal unsafe static void ClearPropertyTable(fq* a)
+	internal unsafe static void ClearPropertyTable(PropertyTableData* a)
 	{
-		aay(a);
+		ResetPropertyTable(a);
 	}
 
-	internal unsafe static void ReleasePropertyRange(fn* a, IPropertyConstTable.IProperty** _First, IPropertyConstTable.IProperty** _Last)
+	internal unsafe static void ReleasePropertyRange(PropertyRange* a, IPropertyConstTable.IProperty** _First, IPropertyConstTable.IProperty** _Last)
 	{
 	}
 
-	internal unsafe static ToJSON.FileReference* AllocateFileReferences(ef* a, ulong _Count)
+	internal unsafe static ToJSON.FileReference* AllocateFileReferences(FileReferenceAllocator* a, ulong _Count)
 	{
 		// The element size here is 56 bytes, so the limit is ulong.MaxValue / 56 =
 		// 329406144173384850.
 		if (_Count > 329406144173384850L)
 		{
-			su();
+			ThrowArrayTooLarge();
 		}
 		ulong num = _Count * 56;
 		void* value;
@@ -1812,16 +1812,16 @@ internal partial class Module1
 		}
 		else
 		{
-			value = wx(num);
+			value = AllocateLargeBlock(num);
 		}
 		return (ToJSON.FileReference*)(nint)value;
 	}
 
-	internal unsafe static IPropertyConstTable.IProperty** AllocatePropertyPointers(gb* a, ulong _Count)
+	internal unsafe static IPropertyConstTable.IProperty** AllocatePropertyPointers(PropertyPointerAllocator* a, ulong _Count)
 	{
 		if (_Count > 2305843009213693951L)
 		{
-			su();
+			ThrowArrayTooLarge();
 		}
 		ulong num = _Count * 8;
 		void* value;
@@ -1838,16 +1838,16 @@ internal partial class Module1
 		}
 		else
 		{
-			value = wx(num);
+			value = AllocateLargeBlock(num);
 		}
 		return (IPropertyConstTable.IProperty**)(nint)value;
 	}
 
-	internal unsafe static core.@string.UTF8String* AllocateUtf8Strings(gd* a, ulong _Count)
+	internal unsafe static core.@string.UTF8String* AllocateUtf8Strings(Utf8StringAllocator* a, ulong _Count)
 	{
 		if (_Count > 768614336404564650L)
 		{
-			su();
+			ThrowArrayTooLarge();
 		}
 		ulong num = _Count * 24;
 		void* value;
@@ -1864,16 +1864,16 @@ internal partial class Module1
 		}
 		else
 		{
-			value = wx(num);
+			value = AllocateLargeBlock(num);
 		}
 		return (core.@string.UTF8String*)(nint)value;
 	}
 
-	internal unsafe static fu* AllocateAbstractNodes(ge* a, ulong _Count)
+	internal unsafe static AbstractNode* AllocateAbstractNodes(AbstractNodeAllocator* a, ulong _Count)
 	{
 		if (_Count > 288230376151711743L)
 		{
-			su();
+			ThrowArrayTooLarge();
 		}
 		ulong num = _Count * 64;
 		void* value;
@@ -1890,16 +1890,16 @@ internal partial class Module1
 		}
 		else
 		{
-			value = wx(num);
+			value = AllocateLargeBlock(num);
 		}
-		return (fu*)(nint)value;
+		return (AbstractNode*)(nint)value;
 	}
 
-	internal unsafe static fw* AllocateOffsetNodes(gf* a, ulong _Count)
+	internal unsafe static OffsetNode* AllocateOffsetNodes(OffsetNodeAllocator* a, ulong _Count)
 	{
 		if (_Count > 288230376151711743L)
 		{
-			su();
+			ThrowArrayTooLarge();
 		}
 		ulong num = _Count * 64;
 		void* value;
@@ -1916,16 +1916,16 @@ internal partial class Module1
 		}
 		else
 		{
-			value = wx(num);
+			value = AllocateLargeBlock(num);
 		}
-		return (fw*)(nint)value;
+		return (OffsetNode*)(nint)value;
 	}
 
-	internal unsafe static fy* AllocateCountedNodes(gg* a, ulong _Count)
+	internal unsafe static CountedNode* AllocateCountedNodes(CountedNodeAllocator* a, ulong _Count)
 	{
 		if (_Count > 288230376151711743L)
 		{
-			su();
+			ThrowArrayTooLarge();
 		}
 		ulong num = _Count * 64;
 		void* value;
@@ -1942,24 +1942,24 @@ internal partial class Module1
 		}
 		else
 		{
-			value = wx(num);
+			value = AllocateLargeBlock(num);
 		}
-		return (fy*)(nint)value;
+		return (CountedNode*)(nint)value;
 	}
 
-	internal unsafe static void ReleaseVectorStorage(gr* a)
+	internal unsafe static void ReleaseVectorStorage(VectorStorage* a)
 	{
-		acv((gm*)a);
+		FreeVectorBlock((VectorStorageBlock*)a);
 	}
 
-	internal unsafe static void ReleaseListStorage(gs* a)
+	internal unsafe static void ReleaseListStorage(ListStorage* a)
 	{
-		acw((go*)a);
+		FreeListBlock((ListStorageBlock*)a);
 	}
 
-	internal unsafe static void ReleaseQueueStorage(gt* a)
+	internal unsafe static void ReleaseQueueStorage(QueueStorage* a)
 	{
-		acx((gq*)a);
+		FreeQueueBlock((QueueStorageBlock*)a);
 	}
 
 	/// <summary>
@@ -2115,9 +2115,9 @@ internal partial class Module1
 	internal static bool ShouldRunExitHandlers()
 	{
 		int num;
-		// Exit handlers run in two cases: when aek() holds and ra is clear, or when ael() holds,
-		// rg is clear and native startup never ran.
-		if ((aek() && !ra) || (ael() && !rg && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_native_startup_not_initialized))
+		// Exit handlers run in two cases: when IsStartupComplete() holds and ra is clear, or when
+		// HasExitHandlers() holds, rg is clear and native startup never ran.
+		if ((IsStartupComplete() && !ra) || (HasExitHandlers() && !rg && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_native_startup_not_initialized))
 		{
 			num = 1;
 		}
@@ -2131,7 +2131,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsExitPending()
 	{
-		return qy;
+		return ExitPending;
 	}
 
 	internal static void ResetHandlerCount()
@@ -2172,15 +2172,15 @@ internal partial class Module1
 	[SecuritySafeCritical]
 	internal unsafe static void InitLanguageSupport(LanguageSupport* a)
 	{
-		SetModuleErrorMessage((hf*)a, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		aeo();
+		SetModuleErrorMessage((ErrorMessageHandle*)a, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		MarkNativeStartupInitialized();
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
 	internal unsafe static void RegisterUnloadEvents(LanguageSupport* a)
 	{
-		SetModuleErrorMessage((hf*)a, "The C++ module failed to load during registration for the unload events.\n");
+		SetModuleErrorMessage((ErrorMessageHandle*)a, "The C++ module failed to load during registration for the unload events.\n");
 		RegisterUnloadHandler(OnAppDomainUnload);
 	}
 
@@ -2192,19 +2192,19 @@ internal partial class Module1
 
 	/// <summary>
 	/// The order matters. The exit callbacks run first, and the native CRT is torn down with _cexit
-	/// only if rd was set. Startup state and rd are then reset so the teardown cannot run a second
-	/// time.
+	/// only if NativeInitialized was set. Startup state and NativeInitialized are then reset so the
+	/// teardown cannot run a second time.
 	/// </summary>
 	[SecurityCritical]
 	internal unsafe static int RunExitCallbacks(void* cookie)
 	{
 		_exit_callback();
 		ra = false;
-		if (rd)
+		if (NativeInitialized)
 		{
 			_cexit();
 			__scrt_current_native_startup_state = __scrt_native_startup_state.__scrt_native_startup_not_initialized;
-			rd = false;
+			NativeInitialized = false;
 		}
 		rg = false;
 		return 0;
@@ -2222,19 +2222,19 @@ internal partial class Module1
 	{
 		if (ExitHandlerCount != 0 && Interlocked.Exchange(ref ExitGuard, 1) == 0)
 		{
-			// Only the caller that brings rb down to zero runs aff. The app exit callbacks still
-			// run before it.
-			var flag = Interlocked.Decrement(ref rb) == 0;
+			// Only the caller that brings DomainCount down to zero runs RunModuleExitCallback. The app
+			// exit callbacks still run before it.
+			var flag = Interlocked.Decrement(ref DomainCount) == 0;
 			RunAppExitCallback();
 			if ((byte)(flag ? 1 : 0) != 0)
 			{
-				aff();
+				RunModuleExitCallback();
 			}
 		}
 	}
 
 	/// <summary>
-	/// Undoes the rb increment from LoadNativeModule after a failed load. Any exception raised
+	/// Undoes the DomainCount increment from LoadNativeModule after a failed load. Any exception raised
 	/// while doing so is wrapped together with the original one, so neither is lost.
 	/// </summary>
 	[DebuggerStepThrough]
@@ -2244,11 +2244,11 @@ internal partial class Module1
 	{
 		try
 		{
-			var flag = Interlocked.Decrement(ref rb) == 0;
+			var flag = Interlocked.Decrement(ref DomainCount) == 0;
 			RunAppExitCallback();
 			if (flag)
 			{
-				aff();
+				RunModuleExitCallback();
 			}
 		}
 		catch (Exception nestedException)
@@ -2260,14 +2260,14 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static LanguageSupport* CreateLanguageSupportHandle(LanguageSupport* a)
 	{
-		AllocateModuleErrorHandle((hf*)a);
+		AllocateModuleErrorHandle((ErrorMessageHandle*)a);
 		return a;
 	}
 
 	[SecurityCritical]
 	internal unsafe static void FreeLanguageSupportHandle(LanguageSupport* a)
 	{
-		FreeModuleErrorHandle((hf*)a);
+		FreeModuleErrorHandle((ErrorMessageHandle*)a);
 	}
 
 	/// <summary>
@@ -2283,9 +2283,9 @@ internal partial class Module1
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
-			SetModuleErrorMessage((hf*)a, "The C++ module failed to load.\n");
+			SetModuleErrorMessage((ErrorMessageHandle*)a, "The C++ module failed to load.\n");
 			// The increment sits in the finally of a constrained region, so it cannot be cut off
-			// between changing rb and setting the flag. The flag lets the catch undo the increment
+			// between changing DomainCount and setting the flag. The flag lets the catch undo the increment
 			// only when it really happened.
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
@@ -2293,10 +2293,10 @@ internal partial class Module1
 			}
 			finally
 			{
-				Interlocked.Increment(ref rb);
+				Interlocked.Increment(ref DomainCount);
 				flag = true;
 			}
-			afc(a);
+			SetUpLanguageSupport(a);
 		}
 		catch (Exception ex)
 		{
@@ -2306,7 +2306,7 @@ internal partial class Module1
 			}
 			// This always throws. HandleUnloadFailure above either returns or throws its own
 			// nested failure.
-			ThrowModuleLoadErrorWithCause(GetModuleErrorMessage((hf*)a), ex);
+			ThrowModuleLoadErrorWithCause(GetModuleErrorMessage((ErrorMessageHandle*)a), ex);
 		}
 	}
 
@@ -2316,14 +2316,14 @@ internal partial class Module1
 	/// only once.
 	/// </summary>
 	[SecuritySafeCritical]
-	internal unsafe static string GetModuleErrorMessage(hf* a)
+	internal unsafe static string GetModuleErrorMessage(ErrorMessageHandle* a)
 	{
 		return (string)((GCHandle)new IntPtr(*(long*)a)).Target;
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static hf* SetModuleErrorMessage(hf* a, string t)
+	internal unsafe static ErrorMessageHandle* SetModuleErrorMessage(ErrorMessageHandle* a, string t)
 	{
 		var handle = (GCHandle)new IntPtr(*(long*)a);
 		handle.Target = t;
@@ -2332,7 +2332,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static void FreeModuleErrorHandle(hf* a)
+	internal unsafe static void FreeModuleErrorHandle(ErrorMessageHandle* a)
 	{
 		// The slot is zeroed after Free so a later read cannot reuse a freed handle.
 		var handle = (GCHandle)new IntPtr(*(long*)a);
@@ -2342,7 +2342,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal unsafe static hf* AllocateModuleErrorHandle(hf* a)
+	internal unsafe static ErrorMessageHandle* AllocateModuleErrorHandle(ErrorMessageHandle* a)
 	{
 		// The handle starts out with a null target. SetModuleErrorMessage fills it in later.
 		IntPtr value = (IntPtr)GCHandle.Alloc(null);
@@ -2366,7 +2366,7 @@ internal partial class Module1
 	internal unsafe static void SetManagedHandleValue(object value)
 	{
 		ManagedHandle = null;
-		afs(value);
+		AllocateManagedHandle(value);
 	}
 
 	[SecurityCritical]
@@ -2375,7 +2375,7 @@ internal partial class Module1
 	internal static bool HasManagedHandle()
 	{
 		int num;
-		if (aft() == null)
+		if (GetManagedHandleTarget() == null)
 		{
 			num = 0;
 		}
@@ -2388,7 +2388,7 @@ internal partial class Module1
 
 	/// <summary>
 	/// The first caller creates the managed handle and resets the count. Every call then adds one,
-	/// and afu runs when DecrementInitCount brings the count back to zero.
+	/// and FreeManagedHandle runs when DecrementInitCount brings the count back to zero.
 	/// </summary>
 	[SecurityCritical]
 	[DebuggerStepThrough]
@@ -2409,7 +2409,7 @@ internal partial class Module1
 		ReferenceCount--;
 		if (ReferenceCount == 0)
 		{
-			afu();
+			FreeManagedHandle();
 		}
 	}
 

@@ -1,6 +1,6 @@
 // The native types that Module1's pointers name. Managed code only passes pointers to them; a
 // native object keeps its state behind a pointer stored in this memory. Where the code states a
-// size (PropertyTable 96, PropertyDatabase 8, std.ec 16) the struct has it.
+// size (PropertyTable 96, PropertyDatabase 8, std.AssetCache 16) the struct has it.
 
 namespace autodesk.cloudplatform.package
 {
@@ -33,12 +33,12 @@ namespace autodesk.cloudplatform.core.math
 {
     public unsafe struct IAffineTransform { void* state; }
     public unsafe struct Vector3 { void* state; }
-    public unsafe struct bg { void* state; }
-    public unsafe struct bh { void* state; }
-    public unsafe struct bi { void* state; }
-    public unsafe struct cb { void* state; }
-    public unsafe struct cq { void* state; }
-    public unsafe struct er { void* state; }
+    public unsafe struct Ray { void* state; }
+    public unsafe struct Point3f { void* state; }
+    public unsafe struct Point3d { void* state; }
+    public unsafe struct AffineMatrix { void* state; }
+    public unsafe struct Quaternion { void* state; }
+    public unsafe struct Box3f { void* state; }
 }
 
 namespace autodesk.cloudplatform.designdescription
@@ -90,71 +90,71 @@ namespace std
     public unsafe struct NodeStackList { void* state; }
     public unsafe struct NodeStackHandle { void* state; }
     public unsafe struct ViewIdHandle { void* state; }
-    public unsafe struct ec { fixed byte state[16]; }
-    public unsafe struct aq { void* state; }
-    public unsafe struct bl { void* state; }
-    public unsafe struct bo { void* state; }
-    public unsafe struct bs { void* state; }
-    public unsafe struct bt { void* state; }
-    public unsafe struct bw { void* state; }
-    public unsafe struct bz { void* state; }
-    public unsafe struct ca { void* state; }
-    public unsafe struct cc { void* state; }
-    public unsafe struct ce { void* state; }
-    public unsafe struct cg { void* state; }
-    public unsafe struct ci { void* state; }
-    public unsafe struct cj { void* state; }
-    public unsafe struct ck { void* state; }
-    public unsafe struct cl { void* state; public unsafe struct _Bxty { void* state; } }
-    public unsafe struct cm { void* state; }
-    public unsafe struct cn { void* state; }
-    public unsafe struct co { void* state; }
-    public unsafe struct cp { void* state; }
-    public unsafe struct cw { void* state; }
-    public unsafe struct cy { void* state; }
-    public unsafe struct da { void* state; }
-    public unsafe struct dd { void* state; }
-    public unsafe struct de { void* state; }
-    public unsafe struct df { void* state; }
-    public unsafe struct dg { void* state; }
-    public unsafe struct dh { void* state; }
-    public unsafe struct eb { void* state; }
-    public unsafe struct ed { void* state; }
-    public unsafe struct ee { void* state; }
-    public unsafe struct ef { void* state; }
-    public unsafe struct eh { void* state; }
-    public unsafe struct ei { void* state; }
-    public unsafe struct eq { void* state; }
-    public unsafe struct es { void* state; }
-    public unsafe struct eu { void* state; }
-    public unsafe struct ew { void* state; }
-    public unsafe struct ez { void* state; }
-    public unsafe struct fg { void* state; }
-    public unsafe struct fh { void* state; }
-    public unsafe struct fi { void* state; }
-    public unsafe struct fn { void* state; }
-    public unsafe struct fq { void* state; }
-    public unsafe struct fu { void* state; }
-    public unsafe struct fv { void* state; }
-    public unsafe struct fw { void* state; }
-    public unsafe struct fx { void* state; }
-    public unsafe struct fy { void* state; }
-    public unsafe struct fz { void* state; }
-    public unsafe struct gb { void* state; }
-    public unsafe struct gd { void* state; }
-    public unsafe struct ge { void* state; }
-    public unsafe struct gf { void* state; }
-    public unsafe struct gg { void* state; }
-    public unsafe struct gm { void* state; }
-    public unsafe struct go { void* state; }
-    public unsafe struct gq { void* state; }
-    public unsafe struct gr { void* state; }
-    public unsafe struct gs { void* state; }
-    public unsafe struct gt { void* state; }
+    public unsafe struct AssetCache { fixed byte state[16]; }
+    public unsafe struct DefaultAllocator { void* state; }
+    public unsafe struct StringBuffer { void* state; }
+    public unsafe struct MapNodeIterator { void* state; }
+    public unsafe struct VectorHeader { void* state; }
+    public unsafe struct DequeHeader { void* state; }
+    public unsafe struct MapHeader { void* state; }
+    public unsafe struct ListNodeAllocator { void* state; }
+    public unsafe struct ListNode { void* state; }
+    public unsafe struct VectorNode { void* state; }
+    public unsafe struct DequeValue { void* state; }
+    public unsafe struct SetNode { void* state; }
+    public unsafe struct MapNode { void* state; }
+    public unsafe struct MapNodeList { void* state; }
+    public unsafe struct Iterator { void* state; }
+    public unsafe struct StringStorage { void* state; public unsafe struct _Bxty { void* state; } }
+    public unsafe struct VectorNodeAllocator { void* state; }
+    public unsafe struct DequeValueAllocator { void* state; }
+    public unsafe struct SetNodeAllocator { void* state; }
+    public unsafe struct MapNodeAllocator { void* state; }
+    public unsafe struct NodeStorageBlock { void* state; }
+    public unsafe struct ValueStorageBlock { void* state; }
+    public unsafe struct SetStorageBlock { void* state; }
+    public unsafe struct MapStorageBlock { void* state; }
+    public unsafe struct NodeStorage { void* state; }
+    public unsafe struct ValueStorage { void* state; }
+    public unsafe struct SetStorage { void* state; }
+    public unsafe struct MapStorage { void* state; }
+    public unsafe struct Container { void* state; }
+    public unsafe struct BufferSlot { void* state; }
+    public unsafe struct BufferSlotAllocator { void* state; }
+    public unsafe struct FileReferenceAllocator { void* state; }
+    public unsafe struct IteratorBase { void* state; }
+    public unsafe struct IteratorBaseBlock { void* state; }
+    public unsafe struct ProxyContainer { void* state; }
+    public unsafe struct InstanceNodePointerAllocator { void* state; }
+    public unsafe struct InstanceNodeMatrixAllocator { void* state; }
+    public unsafe struct ProxyAllocator { void* state; }
+    public unsafe struct GeometryEntry { void* state; }
+    public unsafe struct AbstractStorage { void* state; }
+    public unsafe struct OffsetStorage { void* state; }
+    public unsafe struct CountedStorage { void* state; }
+    public unsafe struct PropertyRange { void* state; }
+    public unsafe struct PropertyTableData { void* state; }
+    public unsafe struct AbstractNode { void* state; }
+    public unsafe struct CountedStorageBlock { void* state; }
+    public unsafe struct OffsetNode { void* state; }
+    public unsafe struct OffsetStorageBlock { void* state; }
+    public unsafe struct CountedNode { void* state; }
+    public unsafe struct AbstractStorageBlock { void* state; }
+    public unsafe struct PropertyPointerAllocator { void* state; }
+    public unsafe struct Utf8StringAllocator { void* state; }
+    public unsafe struct AbstractNodeAllocator { void* state; }
+    public unsafe struct OffsetNodeAllocator { void* state; }
+    public unsafe struct CountedNodeAllocator { void* state; }
+    public unsafe struct VectorStorageBlock { void* state; }
+    public unsafe struct ListStorageBlock { void* state; }
+    public unsafe struct QueueStorageBlock { void* state; }
+    public unsafe struct VectorStorage { void* state; }
+    public unsafe struct ListStorage { void* state; }
+    public unsafe struct QueueStorage { void* state; }
 }
 
 public unsafe struct LanguageSupport { void* state; }
-public unsafe struct hf { void* state; }
+public unsafe struct ErrorMessageHandle { void* state; }
 public unsafe struct _Container_proxy { void* state; }
 public unsafe struct _s__ThrowInfo { void* state; }
 public unsafe struct _EXCEPTION_POINTERS { void* state; }

@@ -28,7 +28,7 @@ namespace RVT2LMV
 
             // The cache is a list: its first word points at a 24-byte head node (next, previous,
             // entry) that links to itself while the list is empty, its second word is the count.
-            m_pConnectedAssetCache = (std.ec*)Module1.AllocateBlock(16);
+            m_pConnectedAssetCache = (std.AssetCache*)Module1.AllocateBlock(16);
             long* head = (long*)Module1.AllocateBlock(24);
             head[0] = head[1] = (long)head;
             head[2] = 0;

@@ -21,7 +21,7 @@ namespace RVT2LMV
         int m_currentIndex;
         System.Collections.Hashtable m_materialKeys;
 
-        unsafe std.ec* m_pConnectedAssetCache;
+        unsafe std.AssetCache* m_pConnectedAssetCache;
 
         private bool m_isUsingSimpleMaterials;
         private string m_rootDir;
@@ -34,9 +34,9 @@ namespace RVT2LMV
             if (null != m_pConnectedAssetCache)
             {
                 // Taking the address of a field on a managed object requires fixed to pin it.
-                fixed (std.ec** ppConnectedAssetCache = &m_pConnectedAssetCache)
+                fixed (std.AssetCache** ppConnectedAssetCache = &m_pConnectedAssetCache)
                 {
-                    std.ec** ppUnmanagedConnectedAssetCache = ppConnectedAssetCache; // Pinned pointer to unmanaged memory, can by safely used here
+                    std.AssetCache** ppUnmanagedConnectedAssetCache = ppConnectedAssetCache; // Pinned pointer to unmanaged memory, can by safely used here
                     Module1.ReleaseBuffer(*ppUnmanagedConnectedAssetCache);
                     Module1.delete(*ppUnmanagedConnectedAssetCache, 16);
                     m_pConnectedAssetCache = null;

@@ -408,7 +408,7 @@ namespace RVT2LMV
 
         private unsafe void SetNodeTransform(InstanceTreeNode* node, Transform transform)
         {
-            var matrix = (math.cb*)Module1.AllocateBlock(HandleSize);
+            var matrix = (math.AffineMatrix*)Module1.AllocateBlock(HandleSize);
             try
             {
                 Module1.CreateAffineTransform(matrix,
@@ -505,18 +505,18 @@ namespace RVT2LMV
                 return;
 
             var camera = (CameraDefinition*)Module1.AllocateBlock(HandleSize);
-            var position = (math.bh*)Module1.AllocateBlock(HandleSize);
-            var target = (math.bh*)Module1.AllocateBlock(HandleSize);
-            var bounds = (math.er*)Module1.AllocateBlock(HandleSize);
+            var position = (math.Point3f*)Module1.AllocateBlock(HandleSize);
+            var target = (math.Point3f*)Module1.AllocateBlock(HandleSize);
+            var bounds = (math.Box3f*)Module1.AllocateBlock(HandleSize);
             try
             {
                 Module1.SetCameraProjection(camera, m_camera.IsPerspective ? ICameraDefinition.Projection.Perspective : ICameraDefinition.Projection.Orthographic);
                 Float3 eye = m_camera.CameraPosition;
                 Float3 forward = m_camera.ForwardDirection;
                 float distance = m_camera.TargetDistance;
-                Module1.SetPlaneNormal(position, eye.Get(0), eye.Get(1), eye.Get(2));
+                Module1.SetPointValues(position, eye.Get(0), eye.Get(1), eye.Get(2));
                 Module1.SetCameraPosition(camera, position);
-                Module1.SetPlaneNormal(target, eye.Get(0) + forward.Get(0) * distance, eye.Get(1) + forward.Get(1) * distance, eye.Get(2) + forward.Get(2) * distance);
+                Module1.SetPointValues(target, eye.Get(0) + forward.Get(0) * distance, eye.Get(1) + forward.Get(1) * distance, eye.Get(2) + forward.Get(2) * distance);
                 Module1.SetCameraTarget(camera, target);
                 Module1.SetCameraFieldOfView(camera, m_camera.FOV);
                 // The viewed box: width and height from the view's extents, depth to the target.
@@ -530,8 +530,8 @@ namespace RVT2LMV
             finally
             {
                 Module1.ReleaseBox(bounds);
-                Module1.ReleasePlane(target);
-                Module1.ReleasePlane(position);
+                Module1.ReleasePoint(target);
+                Module1.ReleasePoint(position);
                 Module1.ReleaseCamera(camera);
                 Module1.delete(bounds, HandleSize);
                 Module1.delete(target, HandleSize);
@@ -545,8 +545,8 @@ namespace RVT2LMV
             Metadata* metadata = Module1.GetPackageMetadata(m_package);
             if (m_isSceneBboxInitialized)
             {
-                var min = (math.bi*)Module1.AllocateBlock(HandleSize);
-                var max = (math.bi*)Module1.AllocateBlock(HandleSize);
+                var min = (math.Point3d*)Module1.AllocateBlock(HandleSize);
+                var max = (math.Point3d*)Module1.AllocateBlock(HandleSize);
                 Module1.SetVectorValues(min, m_sceneBboxMin.Get(0), m_sceneBboxMin.Get(1), m_sceneBboxMin.Get(2));
                 Module1.SetVectorValues(max, m_sceneBboxMax.Get(0), m_sceneBboxMax.Get(1), m_sceneBboxMax.Get(2));
                 Module1.SetMetadataRange(metadata, min, max);

@@ -456,12 +456,12 @@ LMV_EXPORT void ReleaseMatrix(void* transform)
 }
 
 // A float point or direction.
-LMV_EXPORT void* SetPlaneNormal(void* vector, float x, float y, float z)
+LMV_EXPORT void* SetPointValues(void* vector, float x, float y, float z)
 {
     return set_three<Float3State>(vector, x, y, z);
 }
 
-LMV_EXPORT void ReleasePlane(void* vector)
+LMV_EXPORT void ReleasePoint(void* vector)
 {
     release<Float3State>(vector);
 }
