@@ -1327,8 +1327,8 @@ internal partial class Module1
 
 	internal unsafe static ulong GetMaxSize(DefaultAllocator* a)
 	{
-		// This is long.MaxValue. It is the size limit reported for this allocator type.
-		return 9223372036854775807uL;
+		// The size limit reported for this allocator type.
+		return long.MaxValue;
 	}
 
 	/// <summary>
@@ -1559,9 +1559,8 @@ internal partial class Module1
 	/// </summary>
 	internal static Plane GetBoxPlane(BoundingBoxXYZ bbox, int dim, int idx)
 	{
-		XYZ normal;
 		XYZ origin = null;
-		normal = null;
+		XYZ normal = null;
 		// The face is found by reading a single coordinate of Min or Max. For example, dim 2 with
 		// idx 1 on a box whose Max is (4,2,6) reads 6, which gives the plane z = 6 before any
 		// transform is applied.
@@ -1601,12 +1600,11 @@ internal partial class Module1
 	internal static bool IsParameterOnLine(Line line, double param)
 	{
 		// An unbound line runs without end, so every parameter counts as on it.
-		if (!((Curve)line).IsBound)
+		if (!line.IsBound)
 		{
 			return true;
 		}
-		int num = (((double)((Curve)line).GetEndParameter(0) - 1E-09 <= param && param <= (double)((Curve)line).GetEndParameter(1) + 1E-09) ? 1 : 0);
-		return (byte)num != 0;
+		return line.GetEndParameter(0) - 1E-09 <= param && param <= line.GetEndParameter(1) + 1E-09;
 	}
 
 	/// <summary>
@@ -1622,23 +1620,10 @@ internal partial class Module1
 		XYZ offset = origin - line.Origin;
 		var denominator = normal.DotProduct(line.Direction);
 		var numerator = normal.DotProduct(offset);
-		// When n·d is within 1e-9 of zero, the line is parallel to the plane. Both outcomes below
-		// return null, whether the line lies in the plane or runs beside it.
+		// When n·d is within 1e-9 of zero, the line is parallel to the plane: null, whether the line
+		// lies in the plane or runs beside it.
 		if (Math.Abs(denominator) <= 1E-09)
 		{
-			int coplanar;
-			if (Math.Abs(numerator) <= 1E-09)
-			{
-				coplanar = 1;
-			}
-			else
-			{
-				coplanar = 0;
-			}
-			if ((byte)coplanar != 0)
-			{
-				return null;
-			}
 			return null;
 		}
 		var param = numerator / denominator;
@@ -1648,7 +1633,7 @@ internal partial class Module1
 		}
 		// The parameter is passed to Evaluate unnormalized (the false argument), which matches the
 		// raw end parameters that IsParameterOnLine checked.
-		return ((Curve)line).Evaluate(param, false);
+		return line.Evaluate(param, false);
 	}
 
 	/// <summary>
@@ -1659,9 +1644,8 @@ internal partial class Module1
 	/// </summary>
 	internal static void ExtendBox(BoundingBoxXYZ bbox, double extendValue)
 	{
-		XYZ max;
 		XYZ min = bbox.get_Bounds(0);
-		max = bbox.get_Bounds(1);
+		XYZ max = bbox.get_Bounds(1);
 		bbox.set_Bounds(0, new XYZ(min.X - extendValue, min.Y - extendValue, min.Z - extendValue));
 		bbox.set_Bounds(1, new XYZ(max.X + extendValue, max.Y + extendValue, max.Z + extendValue));
 	}
@@ -1968,16 +1952,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsColorValid(Color color)
 	{
-		int result;
-		if ((object)color != null && color.IsValid)
-		{
-			result = 1;
-		}
-		else
-		{
-			result = 0;
-		}
-		return (byte)result != 0;
+		return (object)color != null && color.IsValid;
 	}
 
 	/// <summary>
@@ -1986,7 +1961,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsTransparencyActive(byte transparency)
 	{
-		return (byte)((transparency != 0) ? 1 : 0) != 0;
+		return transparency != 0;
 	}
 
 	/// <summary>
@@ -2001,24 +1976,8 @@ internal partial class Module1
 		{
 			return true;
 		}
-		int result = 0;
-		if ((object)color1 != null && color1.IsValid)
-		{
-			int secondValid;
-			if ((object)color2 != null && color2.IsValid)
-			{
-				secondValid = 1;
-			}
-			else
-			{
-				secondValid = 0;
-			}
-			if ((byte)secondValid != 0 && color1.Blue == color2.Blue && color1.Red == color2.Red && color1.Green == color2.Green)
-			{
-				result = 1;
-			}
-		}
-		return (byte)result != 0;
+		return (object)color1 != null && color1.IsValid && (object)color2 != null && color2.IsValid
+			&& color1.Blue == color2.Blue && color1.Red == color2.Red && color1.Green == color2.Green;
 	}
 
 	/// <summary>
@@ -2028,15 +1987,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool HasPatternOverride(OverrideGraphicSettings ovgs)
 	{
-		int result = 0;
-		if ((object)ovgs != null)
-		{
-			if (ovgs.IsSurfaceForegroundPatternVisible || ovgs.IsSurfaceBackgroundPatternVisible)
-			{
-				result = 1;
-			}
-		}
-		return (byte)result != 0;
+		return (object)ovgs != null && (ovgs.IsSurfaceForegroundPatternVisible || ovgs.IsSurfaceBackgroundPatternVisible);
 	}
 
 	/// <summary>
@@ -2088,16 +2039,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool __scrt_is_safe_for_managed_code()
 	{
-		int num;
-		if (__scrt_native_dllmain_reason > 1u)
-		{
-			num = 1;
-		}
-		else
-		{
-			num = 0;
-		}
-		return num != 0;
+		return __scrt_native_dllmain_reason > 1u;
 	}
 
 	/// <summary>
@@ -2114,18 +2056,9 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool ShouldRunExitHandlers()
 	{
-		int num;
 		// Exit handlers run in two cases: when IsStartupComplete() holds and ra is clear, or when
 		// HasExitHandlers() holds, rg is clear and native startup never ran.
-		if ((IsStartupComplete() && !ra) || (HasExitHandlers() && !rg && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_native_startup_not_initialized))
-		{
-			num = 1;
-		}
-		else
-		{
-			num = 0;
-		}
-		return (byte)num != 0;
+		return (IsStartupComplete() && !ra) || (HasExitHandlers() && !rg && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_native_startup_not_initialized);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -2218,7 +2151,7 @@ internal partial class Module1
 	[PrePrepareMethod]
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	[SecurityCritical]
-	internal static void OnAppDomainUnload(object A_0, EventArgs A_1)
+	internal static void OnAppDomainUnload(object sender, EventArgs args)
 	{
 		if (ExitHandlerCount != 0 && Interlocked.Exchange(ref ExitGuard, 1) == 0)
 		{
@@ -2226,7 +2159,7 @@ internal partial class Module1
 			// exit callbacks still run before it.
 			var flag = Interlocked.Decrement(ref DomainCount) == 0;
 			RunAppExitCallback();
-			if ((byte)(flag ? 1 : 0) != 0)
+			if (flag)
 			{
 				RunModuleExitCallback();
 			}
@@ -2374,16 +2307,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool HasManagedHandle()
 	{
-		int num;
-		if (GetManagedHandleTarget() == null)
-		{
-			num = 0;
-		}
-		else
-		{
-			num = 1;
-		}
-		return (byte)num != 0;
+		return GetManagedHandleTarget() != null;
 	}
 
 	/// <summary>
@@ -2435,9 +2359,8 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_m()
 	{
-		var flag = true;
 		var result = 0;
-		if (BeginInitScope() == flag)
+		if (BeginInitScope())
 		{
 			// The exit list is 256 bytes, which gives room for 32 function pointers of 8 bytes
 			// each; that is why the size is 32. The begin pointer is stored encoded with
@@ -2458,9 +2381,8 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_app_domain()
 	{
-		var flag = true;
 		// Unlike _initatexit_m, this always returns 1, even when the list was not set up.
-		if (BeginInitScope() == flag)
+		if (BeginInitScope())
 		{
 			var num = Marshal.AllocHGlobal(256);
 			__onexitbegin_app_domain = (delegate*<void>*)EncodePointer((void*)num);
