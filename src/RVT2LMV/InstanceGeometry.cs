@@ -237,13 +237,13 @@ namespace RVT2LMV
 
             foreach (var subInst in instance.m_subGeometries)
             {
-                subInstancesIsValid = IsValid(subInst) ? true : false;
+                subInstancesIsValid = IsValid(subInst);
                 if (subInstancesIsValid)
                     break;
             }
 
 
-            return (instance.IsValid() || subInstancesIsValid) ? true : false;
+            return instance.IsValid() || subInstancesIsValid;
         }
 
         public bool IsValid()

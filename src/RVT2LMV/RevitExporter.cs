@@ -204,7 +204,7 @@ namespace RVT2LMV
                     }
 
                     double step = (endParam - startPara) / pointNum;
-                    bool keepDynamicParam = curve.IsBound && !curve.IsCyclic ? true : false;
+                    bool keepDynamicParam = curve.IsBound && !curve.IsCyclic;
                     if (startPara < endParam)
                     {
                         do
@@ -234,7 +234,7 @@ namespace RVT2LMV
                     }
 
                     double step = (endParam - startPara) / pointNum;
-                    bool keepDynamicParam = curve.IsBound && !curve.IsCyclic ? true : false;
+                    bool keepDynamicParam = curve.IsBound && !curve.IsCyclic;
                     if (startPara < endParam)
                     {
                         do
@@ -254,7 +254,7 @@ namespace RVT2LMV
                     // Unlike arcs and ellipses, the flag is set here only when the parameter range
                     // already lies inside (0, 1], with a tolerance of 1e-9 above 1.
                     bool keepDynamicParam = curve.IsBound && !curve.IsCyclic &&
-                        startPara > 0 && endParam < 1.000000001 ? true : false;
+                        startPara > 0 && endParam < 1.000000001;
 
                     double step = (endParam - startPara) / pointNum;
 
@@ -434,8 +434,7 @@ namespace RVT2LMV
                             m_currentInstanceGeometry.ElementId = elementId.IntegerValue;
                             m_currentInstanceGeometry.UniqueId = m_currElem.UniqueId;
 
-                            InstanceGeometry instanceGeometry = m_currentInstanceGeometry;
-                            if (instanceGeometry != null && InstanceGeometry.IsValid(instanceGeometry))
+                            if (InstanceGeometry.IsValid(m_currentInstanceGeometry))
                             {
                                 WriteInstanceGeometryIntoLMV(m_currElem, m_currentInstanceGeometry);
                                 // The symbol cache is emptied after each written element, so

@@ -105,10 +105,9 @@ namespace RVT2LMV
                     return true;
                 }
 
-                var cs2Color = cs2.m_color;
                 return
                  cs1.m_transparency == cs2.m_transparency &&
-                 Module1.ColorsEqual(cs1.m_color, cs2Color);
+                 Module1.ColorsEqual(cs1.m_color, cs2.m_color);
             }
             return false;
         }
@@ -170,15 +169,12 @@ namespace RVT2LMV
                 return false;
             }
 
-            ColorSettings colorSettings2;
             var uuid = el.UniqueId;
             // Only the UniqueId is needed, so the element is released before the lookup.
             el.Dispose();
 
-            colorSettings2 = GetColorForElement(uuid);
-
-            colorSettings = colorSettings2;
-            if ((object)colorSettings2 != null)
+            colorSettings = GetColorForElement(uuid);
+            if ((object)colorSettings != null)
             {
                 return true;
             }
